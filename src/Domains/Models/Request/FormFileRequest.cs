@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Http;
+
+namespace Com.Brimedor.Domains.Models.Request;
+
+/// <summary>
+/// Multipart upload binding. The property name must match the form field name used by clients.
+/// </summary>
+public class FormFileRequest
+{
+    public List<IFormFile> MorceauxFiles { get; set; }
+}

@@ -1,0 +1,34 @@
+using Microsoft.EntityFrameworkCore;
+using Com.Brimedor.Domains.Entities;
+using Com.Brimedor.Infrastructure.Helpers;
+
+namespace Com.Brimedor.Entities;
+public class BrimedorContext : DbContext {
+    public DbSet<ScheduledMail> ScheduledMails { get; set; } = null!;
+    public DbSet<User> Users { get; set; } = null!;
+    public DbSet<Theme> Themes { get; set; } = null!;
+    public DbSet<Article> Articles { get; set; } = null!;
+    public DbSet<Comment> Comments { get; set; } = null!;
+    public DbSet<Follower> Followers { get; set; } = null!;
+    public DbSet<Contributor> Contributors { get; set; } = null!;
+    public DbSet<Document> Documents { get; set; } = null!;
+    public DbSet<Supporter> Supporters { get; set; } = null!;
+    public DbSet<Notification> Notifications { get; set; } = null!;
+    public DbSet<Annotation> Annotations { get; set; } = null!;
+    public DbSet<AnnotationItem> AnnotationItems { get; set; } = null!;
+    public DbSet<Signalement> Signalements { get; set; } = null!;
+    public DbSet<LikeCommentaire> LikeCommentaires { get; set; } = null!;
+    public DbSet<LikeAnnotationItem> LikeAnnotationItems { get; set; } = null!;
+    public DbSet<Vote> Votes { get; set; } = null!;
+    public DbSet<Resource> Resources { get; set; } = null!;
+    public DbSet<PasswordResetToken> PasswordResetTokens { get; set; } = null!;
+
+    /// <summary>
+    /// Entities configure their own mapping through static hooks, which must be called here to take
+    /// effect.
+    /// </summary>
+    protected override void OnModelCreating(ModelBuilder modelBuilder) {
+        base.OnModelCreating(modelBuilder);
+        ScheduledMail.OnModelCreating(modelBuilder);
+    }
+}
