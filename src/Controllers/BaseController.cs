@@ -26,14 +26,12 @@ public class BaseController : ControllerBase
             // Enum.TryParse also accepts numeric strings and is case-sensitive; a missing or
             // unmatched role claim throws AppException, so every UserIdentity read fails for
             // unknown roles.
-            var role = Enum.TryParse(UserRole, out UserRoles resolvedRole) ? resolvedRole : throw new AppException("User role not found");
+            var role = Enum.TryParse(UserRole, out Role resolvedRole) ? resolvedRole : throw new AppException("User role not found");
             var userEmail = HttpContext.User.Claims.FirstOrDefault(cl => cl.Type == ClaimTypes.Email)?.Value;
-            // Role is copied as the raw claim string, not the parsed enum value.
             return new UserIdentity()
             {
-                Name = name,
-                Role = UserRole,
-                Email = userEmail,
+                UserId = UserId,
+                Role = role,
             };
         }
     }

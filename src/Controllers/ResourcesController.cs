@@ -12,11 +12,29 @@ namespace Com.Brimedor.Controllers;
 public class ResourcesController : BaseController
 {
     /// <summary>
-    /// Takes ICommonService, not a resource-specific interface; neither argument is kept in a
-    /// field.
+    /// Takes ICommonService, not a resource-specific interface.
     /// </summary>
+    private readonly ICommonService _resourceService;
+
     public ResourcesController(ILogger<ResourcesController> logger, ICommonService Resourceservice)
     {
+        _resourceService = Resourceservice;
+    }
+
+    [Authorize]
+    [HttpGet]
+    [ProducesResponseType(typeof(IEnumerable<string>), 200)]
+    public async Task<IActionResult> GetResources()
+    {
+        return Ok(await _resourceService.GetResources());
+    }
+
+    [Authorize]
+    [HttpPost]
+    [ProducesResponseType(typeof(IEnumerable<string>), 200)]
+    public async Task<IActionResult> AddResource([FromBody] ResourceRequest request)
+    {
+        return Ok(await _resourceService.AddResource(request.Label));
     }
 
 }

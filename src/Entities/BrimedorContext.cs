@@ -23,6 +23,9 @@ public class BrimedorContext : DbContext {
     public DbSet<Resource> Resources { get; set; } = null!;
     public DbSet<PasswordResetToken> PasswordResetTokens { get; set; } = null!;
 
+    public BrimedorContext(DbContextOptions<BrimedorContext> options) : base(options) {
+    }
+
     /// <summary>
     /// Entities configure their own mapping through static hooks, which must be called here to take
     /// effect.
@@ -30,5 +33,21 @@ public class BrimedorContext : DbContext {
     protected override void OnModelCreating(ModelBuilder modelBuilder) {
         base.OnModelCreating(modelBuilder);
         ScheduledMail.OnModelCreating(modelBuilder);
+        User.OnModelCreating(modelBuilder);
+        Article.OnModelCreating(modelBuilder);
+        Comment.OnModelCreating(modelBuilder);
+        Follower.OnModelCreating(modelBuilder);
+        Contributor.OnModelCreating(modelBuilder);
+        Document.OnModelCreating(modelBuilder);
+        Supporter.OnModelCreating(modelBuilder);
+        Notification.OnModelCreating(modelBuilder);
+        Annotation.OnModelCreating(modelBuilder);
+        AnnotationItem.OnModelCreating(modelBuilder);
+        Signalement.OnModelCreating(modelBuilder);
+        LikeCommentaire.OnModelCreating(modelBuilder);
+        LikeAnnotationItem.OnModelCreating(modelBuilder);
+        Vote.OnModelCreating(modelBuilder);
+        Resource.OnModelCreating(modelBuilder);
+        PasswordResetToken.OnModelCreating(modelBuilder);
     }
 }

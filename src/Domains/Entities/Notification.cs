@@ -37,14 +37,14 @@ namespace Com.Brimedor.Domains.Entities
                 entity.Property(r => r.ReceiverId).HasColumnType("varchar(80)");
 
                 // User has two relationships to Notification, so each one names its inverse
-                // collection explicitly. Without that, EF Core cannot tell Sents and Receives
-                // apart.
+                // collection explicitly. Without that, EF Core cannot tell NotificationsSent and
+                // NotificationsReceived apart.
                 entity.HasOne(ns => ns.Sender)
-                    .WithMany(u => u.Sents)
+                    .WithMany(u => u.NotificationsSent)
                     .HasForeignKey(ns => ns.SenderId);
 
                 entity.HasOne(nr => nr.Receiver)
-                    .WithMany(u => u.Receives)
+                    .WithMany(u => u.NotificationsReceived)
                     .HasForeignKey(nr => nr.ReceiverId);
             });
         }

@@ -35,7 +35,7 @@ namespace Com.Brimedor.Domains.Entities
 
                 // The database rejects any row under 5, so callers must check the amount before
                 // saving or the insert fails.
-                e.HasCheckConstraint(nameof(Supporter) + "_Amount", "FundAmount >= 5");
+                e.HasCheckConstraint(nameof(Supporter) + "_Amount", "\"FundAmount\" >= 5");
                 // Precision 6 with scale 2 stores at most 9999.99; a larger amount will not fit
                 // the column.
                 e.Property(e => e.FundAmount).HasPrecision(6, 2); // support un maximum de 9999.99 

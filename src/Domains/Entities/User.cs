@@ -1,10 +1,8 @@
 using Com.Brimedor.Domains.Enums;
-using Com.Brimedor.Domains.Helpers;
 using Com.Brimedor.Models;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using static Com.Brimedor.Domains.Helpers.Constants;
 
 namespace Com.Brimedor.Domains.Entities
 {
@@ -46,6 +44,12 @@ namespace Com.Brimedor.Domains.Entities
         public ICollection<Notification> NotificationsSent { get; set; }
         public ICollection<Notification> NotificationsReceived { get; set; }
         public ICollection<Document> BibliographySources { get; set; }
+        public ICollection<Comment> Comments { get; set; }
+        public ICollection<Follower> Followers { get; set; }
+        public ICollection<Annotation> Annotations { get; set; }
+        public ICollection<AnnotationItem> AnnotationItems { get; set; }
+        public ICollection<LikeCommentaire> LikeCommentaires { get; set; }
+        public ICollection<LikeAnnotationItem> LikeAnnotationItems { get; set; }
 
         public static void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -54,8 +58,8 @@ namespace Com.Brimedor.Domains.Entities
                 // Deleting a user also deletes every notification addressed to them. Notifications
                 // they sent are not configured here.
                 e.HasMany(u => u.NotificationsReceived)
-                    .WithOne(x => x.Destination)
-                    .HasForeignKey(n => n.DestinationId)
+                    .WithOne(x => x.Receiver)
+                    .HasForeignKey(n => n.ReceiverId)
                     .OnDelete(DeleteBehavior.Cascade);
             });
         }

@@ -159,7 +159,7 @@ public static class FileManager {
         await File.WriteAllLinesAsync(concatFile, allChunks);
 
         await FFMpegArguments
-         .FromConcatDemuxer(allChunks.Select(x => concatFile))
+         .FromConcatDemuxerInput(allChunks.Select(x => concatFile))
          .OutputToFile(videoPath, overwrite: true, options => options
              .WithVideoCodec(VideoCodec.LibX264)
              .ForceFormat("mp4")  
@@ -200,7 +200,7 @@ public static class FileManager {
                .ForceFormat("hls")
               );
 
-        var result = await job.ProcessAsynchronously();
+        var result = (await job.ProcessAsynchronously()).Success;
 
         // The extra file is written to the temp folder first, then moved into the HLS folder. It
         // keeps the original name, so for "a.mp4" the temp file is "a.mp4.mp4" and the moved file
@@ -212,10 +212,10 @@ public static class FileManager {
             var extraFile = FFMpegArguments.FromFileInput(inputPath);
 
             if(isVideo ) await extraFile.OutputToFile(compressedPath, true, options => {
-                options.UsingQualityScale(1);                
+                options.WithVideoQualityScale(1);                
             }).ProcessAsynchronously();
             else  await extraFile.OutputToFile(compressedPath, true, options => {
-                options.WithAudioBitrate(AudioQuality.Wideband);                
+                options.WithAudioBitrate(AudioQuality.Good);                
             }).ProcessAsynchronously();
 
             var extraFileInfo = new FileInfo(compressedPath);

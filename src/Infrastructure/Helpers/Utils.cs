@@ -1,15 +1,12 @@
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using Com.Brimedor.Domains.Filters;
 using Com.Brimedor.Domains.Models;
 using Com.Brimedor.Domains.Models.Request;
 using Com.Brimedor.Infrastructure.Helpers;
-using Com.Brimedor.Infrastructure.Services.Implementations;
 using Com.Brimedor.Models.Response;
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Entities;
-using Com.Brimedor.Infrastructure.Services.Interfaces;
 using Com.Brimedor.Models;
 using Com.Brimedor.Models.Request;
 using Com.Brimedor.Domains.Enums;
@@ -104,13 +101,13 @@ public static class Utils {
 
     public static bool IsValidFormatFile(Format format, FormFileRequest file) {
         switch (format) {
-            case Format.Image:
+            case Format.PHOTOS:
                 return file.Extension!.ValidImageFormats();
-            case Format.Audio:
+            case Format.AUDIO:
                 return file.Extension!.ValidAudioFormats();
-            case Format.Video:
+            case Format.VIDEO:
                 return file.Extension!.ValidVideoFormats();
-            case Format.Document:
+            case Format.DOCUMENT:
                 return file.Extension!.ValidDocumentFormats();
             default:
                 return false;

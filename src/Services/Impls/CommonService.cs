@@ -21,25 +21,27 @@ using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Domains.Models;
 using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Domains.Queries;
-using Com.Brimedor.Utilities;
-using Com.Brimedor.Extensions;
-using Com.Brimedor.Domains.Responses;
-using Com.Brimedor.Data;
 using Com.Brimedor.Domains.DTOs;
-using Com.Brimedor.Domains.AWS;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.EntityFrameworkCore.Query;
+using Com.Brimedor.Entities;
 
 namespace Com.Brimedor.Services.Impls
 {
     public class CommonService : ICommonService
     {
+        private readonly BrimedorContext _context;
+
+        public CommonService(BrimedorContext context)
+        {
+            _context = context;
+        }
+
         public async Task<IEnumerable<string>> AddResource(string newResource)
         {            
-            // The new resource argument is ignored; the result is always the shared
-            // Resources.Content sequence, whatever was passed in.
-            return await Task.FromResult(Resources.Content);
+            await _context.Resources.AddAsync(new Resource { Label = newResource, CreatedAt = DateTime.UtcNow });
+            await _context.SaveChangesAsync();
+            return await GetResources();
         }
 
         /// <summary>
@@ -52,10 +54,7 @@ namespace Com.Brimedor.Services.Impls
 
         public async Task<IEnumerable<string>> GetResources()
         {
-            // Returns an empty list rather than null, so callers can enumerate the result without
-            // a null check.
-            IEnumerable<string> s = new List<string>();
-            return await Task.FromResult(s);
+            return await _context.Resources.OrderBy(r => r.Id).Select(r => r.Label).ToListAsync();
         }
 
         /// <summary>

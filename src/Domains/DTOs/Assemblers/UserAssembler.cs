@@ -1,9 +1,7 @@
-using Com.Brimedor.Domains.DateHandler;
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.DTOs;
 using Com.Brimedor.Domains.DTOs.Assemblers;
 using Com.Brimedor.Domains.Entities;
-using Com.Brimedor.Domains.Helpers;
 using Com.Brimedor.Models.Response;
 using System.Collections.Generic;
 using System.Linq;

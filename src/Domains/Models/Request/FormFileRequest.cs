@@ -8,4 +8,9 @@ namespace Com.Brimedor.Domains.Models.Request;
 public class FormFileRequest
 {
     public List<IFormFile> MorceauxFiles { get; set; }
+
+    /// <summary>
+    /// The file's extension, without its dot.
+    /// </summary>
+    public string? Extension { get; set; }
 }
