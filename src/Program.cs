@@ -1,6 +1,7 @@
 using System.Text;
 using AutoWrapper;
 using com.brimedor.Models;
+using Com.Brimedor.Domains;
 using Com.Brimedor.Entities;
 using Com.Brimedor.Ffmpeg;
 using Com.Brimedor.Models.Response;
@@ -21,6 +22,7 @@ builder.Services.AddDbContext<BrimedorContext>(options =>
     options.UseNpgsql(builder.Configuration.GetConnectionString("Default")));
 
 builder.Services.AddScoped<ICommonService, CommonService>();
+builder.Services.AddScoped<PublicationDomain>();
 builder.Services.AddSingleton<SocketService>();
 
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)

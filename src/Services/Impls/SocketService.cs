@@ -9,15 +9,12 @@ using System.Security.Cryptography;
 
 namespace Com.Brimedor.Services.Impls
 {
-    /// <summary>
-    /// Sockets starts out null until something assigns it.
-    /// </summary>
     public class SocketService
     {
         /// <summary>
         /// Dictionary key value pair containing Websocket connection Id (key) and User Id (value) 
         /// </summary>
-        public Dictionary<string, string> Sockets { get; set; }
+        public Dictionary<string, string> Sockets { get; set; } = new();
     }
 
     [AutoWrapIgnore]

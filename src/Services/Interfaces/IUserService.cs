@@ -13,6 +13,10 @@ public interface IUserService
     /// </summary>
     public Task<UserConnected?> GetOrCreateUserByAddress(EncryptedData request);
     public Task<UserDto?> GetUserById(string userId);
+    /// <summary>
+    /// The caller's own user.
+    /// </summary>
+    public Task<UserDto> GetCurrentUser(UserIdentity user);
     public Task<UserDto?> GetUserByAddress(UserIdentity? user, string userId);
     public Task<PaginationResult<UserDto>> GetAll(ListUserRequest request);
     public Task<bool> DeleteUser(string userId);
