@@ -19,3 +19,6 @@ mkdir -p "$RUN_DIR/maildir"
 if ! (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null; then
     /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN_DIR/maildir" >"$RUN_DIR/smtp.log" 2>&1 &
 fi
+if ! (echo > /dev/tcp/127.0.0.1/5102) 2>/dev/null; then
+    /usr/bin/python3 "$ROOT/stubs/stripe/stripe_standin.py" 5102 >"$RUN_DIR/stripe.log" 2>&1 &
+fi

@@ -23,6 +23,7 @@ builder.Services.AddDbContext<BrimedorContext>(options =>
 
 builder.Services.AddScoped<ICommonService, CommonService>();
 builder.Services.AddScoped<PublicationDomain>();
+builder.Services.AddScoped<IArticleService, ArticleService>();
 builder.Services.AddSingleton<SocketService>();
 
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)

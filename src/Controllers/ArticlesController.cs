@@ -1,8 +1,11 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Com.Brimedor.Domains.Attributes;
 using Com.Brimedor.Domains.Dtos;
+using Com.Brimedor.Domains.DTOs.Assemblers;
 using Com.Brimedor.Domains.Models.Request;
 using Com.Brimedor.Infrastructure.Helpers;
+using Com.Brimedor.Models;
 using Com.Brimedor.Models.Response;
 using Com.Brimedor.Services.Interfaces;
 using Microsoft.AspNetCore.Hosting;
@@ -21,9 +24,12 @@ namespace Com.Brimedor.Controllers;
 [ApiController]
 public class ArticlesController : BaseController
 {
+	private readonly IArticleService _articleService;
+	private readonly IAnnotationService _annotationService;
+
 	/// <summary>
-	/// The dependency injection container supplies these parameters. The constructor does not store
-	/// them.
+	/// The dependency injection container supplies these parameters. The constructor keeps the
+	/// services.
 	/// </summary>
 	public ArticlesController(
 		ILogger<ArticlesController> logger,
@@ -32,8 +38,14 @@ public class ArticlesController : BaseController
 		IWebHostEnvironment env
 		)
 	{
-
+		_articleService = articleService;
+		_annotationService = annotationService;
 	}
+
+	/// <summary>
+	/// The caller on actions open to anonymous callers, who carry no role claim.
+	/// </summary>
+	private UserIdentity Caller => User.Identity?.IsAuthenticated == true ? UserIdentity : new UserIdentity();
 
 	/// <summary>
 	/// The ProducesResponseType attributes only describe the response schema for Swagger. They do
@@ -44,7 +56,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(ArticleDto), 200)]
 	public async Task<IActionResult> Get(long id)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.Get(Caller, id));
 	}
 
 	[Authorize()]
@@ -52,7 +64,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(ArticleDto), 200)]
 	public async Task<IActionResult> Create([FromBody] CreateArticleRequest request)
 	{
-		return Ok(new { }); ;
+		return Ok(await _articleService.Create(UserIdentity, request));
 	}
 
 	/// <summary>
@@ -64,7 +76,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> Upload(long id, [FromForm] UploadArticleFilesRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.Upload(UserIdentity, id, request.ToUploadFilesRequest()));
 	}
 
 	/// <summary>
@@ -75,7 +87,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> UploadByPart(long id, [FromForm] UploadArticleFilesByPartRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.UploadBypart(UserIdentity, id, request));
 	}
 
 	/// <summary>
@@ -86,7 +98,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> ConcatFile(long id, [FromForm] ConcatFileRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.ConcatFile(UserIdentity, id, request));
 	}
 
 	[Authorize()]
@@ -94,7 +106,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> Update(long id, [FromBody] UpdateArticleRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.Update(UserIdentity, id, request));
 	}
 
 	[AllowAnonymous]
@@ -102,7 +114,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(PaginationResult<ArticleLightDto>), 200)]
 	public async Task<IActionResult> GetAll([FromQuery] ListArticleRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.GetAll(Caller, request));
 	}
 
 	[Authorize()]
@@ -110,7 +122,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> Delete(long id)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.Delete(id));
 	}
 
 	#region contribution
@@ -123,7 +135,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(ContributorDto), 200)]
 	public async Task<IActionResult> GetContribution(long id)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.GetContribution(Caller, id));
 	}
 
 	[AllowAnonymous]
@@ -131,7 +143,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(PaginationResult<ContributorLightDto>), 200)]
 	public async Task<IActionResult> GetAllContribution([FromQuery] ListContributionRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.GetAllContribution(Caller, request));
 	}
 
 	[Authorize()]
@@ -139,7 +151,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> Contribute(long id, [FromBody] ContributionRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.SendRequestContribution(UserIdentity, id, request));
 	}
 
 	/// <summary>
@@ -150,7 +162,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> UpdateContributionStatus(long id, [FromBody] UpdateStatusRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.UpdateContributionStatus(UserIdentity, id, request));
 	}
 	#endregion
 
@@ -160,7 +172,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> Support(long id, [FromBody] FinanceRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.FinanceArticle(UserIdentity, id, request));
 	}
 	#endregion
 
@@ -170,7 +182,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> ToggleFollow(long id)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.ToggleFollow(UserIdentity, id));
 	}
 
 	[Authorize()]
@@ -178,7 +190,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> VoterProjet(long id, [FromBody] VoteRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.VoteProject(UserIdentity, id, request.Aproved, request.Comment));
 	}
 	#endregion
 
@@ -191,7 +203,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> UpdateStatus(long id, [FromBody] UpdateStatusRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.UpdateStatus(UserIdentity, id, request));
 	}
 
 	#region comment
@@ -200,7 +212,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> Comment(long id, [FromBody] CommentRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.Comment(UserIdentity, id, request));
 	}
 
 	[AllowAnonymous]
@@ -208,7 +220,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(List<CommentDto>), 200)]
 	public async Task<IActionResult> GetAllComment(long id)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.GetAllComment(Caller, id));
 	}
 
 	[Authorize()]
@@ -216,7 +228,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> LikeOrDislikeComment(long id, [FromBody] LikerRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.LikeOrDislikeCommentaire(UserIdentity, id, request.IsLike));
 	}
 
 	/// <summary>
@@ -228,7 +240,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> DeleteComment(long idComment)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.DeleteComment(UserIdentity, idComment));
 	}
 	#endregion
 
@@ -238,7 +250,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(AnnotationDto), 200)]
 	public async Task<IActionResult> GetAnnotation(long articleId, long annotationId)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.GetById(Caller, annotationId));
 	}
 
 	/// <summary>
@@ -249,7 +261,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(AnnotationDto), 200)]
 	public async Task<IActionResult> GetAnnotationBy(long articleId, [FromQuery] string slug, [FromQuery] string text)
 	{
-		return Ok(new { });
+		return Ok(slug != null ? await _annotationService.GetBySlug(Caller, articleId, slug) : await _annotationService.GetByText(Caller, articleId, text));
 	}
 
 	/// <summary>
@@ -261,7 +273,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(PaginationResult<AnnotationDto>), 200)]
 	public async Task<IActionResult> GetAllAnnotations(long articleId, [FromQuery] ListAnnotationRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.GetAll(Caller, articleId, request));
 	}
 
 	[AllowAnonymous]
@@ -269,7 +281,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> CreateAnnotation(long articleId, [FromBody] CreateAnnotationRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.CreateOrAddItem(Caller, articleId, request));
 	}
 
 	/// <summary>
@@ -280,7 +292,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> UpdateAnnotation(long annotationItemId, [FromBody] UpdateAnnotationItemRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.UpdateItem(UserIdentity, annotationItemId, request));
 	}
 
 	[Authorize()]
@@ -288,7 +300,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> UpdateStatusAnnotation(long annotationItemId, [FromBody] UpdateAnnotationItemStatusRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.UpdateItemStatus(UserIdentity, annotationItemId, request));
 	}
 
 	/// <summary>
@@ -300,7 +312,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> DeleteAnnotation(long annotationId)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.Delete(UserIdentity, annotationId));
 	}
 
 	[Authorize()]
@@ -308,7 +320,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> DeleteAnnotationItem(long annotationItemId)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.DeleteItem(UserIdentity, annotationItemId));
 	}
 
 	[Authorize()]
@@ -316,7 +328,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> LikeOrDislikeAnnotationItem(long id, [FromBody] LikerRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _annotationService.LikeOrDislikeAnnotationItem(UserIdentity, id, request.IsLike));
 	}
 	#endregion
 
@@ -330,7 +342,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> SignalAnnotation(long idAnnotationItem, CreateSignalementRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.SignalCommentOrAnnotation(UserIdentity, idAnnotationItem, request, false));
 	}
 
 	[Authorize()]
@@ -338,7 +350,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> SignalComment(long idComment, CreateSignalementRequest request)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.SignalCommentOrAnnotation(UserIdentity, idComment, request));
 	}
 
 	[Authorize()]
@@ -346,7 +358,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> ApproveSignalement(long idSignal)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.ApproveOrRejectSignalement(UserIdentity, idSignal));
 	}
 
 	[Authorize()]
@@ -354,7 +366,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> DeleteSignal(long idSignal)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.DeleteSignal(UserIdentity, idSignal));
 	}
 
 	/// <summary>
@@ -365,7 +377,7 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(bool), 200)]
 	public async Task<IActionResult> RejectSignalement(long idSignal)
 	{
-		return Ok(new { });
+		return Ok(await _articleService.ApproveOrRejectSignalement(UserIdentity, idSignal, false));
 	}
 	#endregion
 
@@ -374,6 +386,6 @@ public class ArticlesController : BaseController
 	[ProducesResponseType(typeof(List<ThemeDto>), 200)]
 	public async Task<IActionResult> GetAllThemes()
 	{
-		return Ok(new { });
+		return Ok(await _articleService.GetAllThemes());
 	}
 }

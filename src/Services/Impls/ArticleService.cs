@@ -4,22 +4,20 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Transactions;
-using AutoMapper;
-using Com.Brimedor.AppBuilders;
 using Com.Brimedor.Domains;
 using Com.Brimedor.Domains.Dtos;
+using Com.Brimedor.Domains.DTOs.Assemblers;
 using Com.Brimedor.Domains.Entities;
+using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Domains.Options;
 using Com.Brimedor.Exceptions;
 using Com.Brimedor.Helpers;
-using Com.Brimedor.Hubs;
-using Com.Brimedor.Middlewares;
-using Com.Brimedor.Middlewares.Interfaces;
+using Com.Brimedor.Infrastructure;
+using Com.Brimedor.Infrastructure.Helpers;
 using Com.Brimedor.Models;
 using Com.Brimedor.Models.Response;
 using Com.Brimedor.Services.Interfaces;
-using Com.Brimedor.Stores.Persistence;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Stripe;
@@ -30,40 +28,24 @@ namespace Com.Brimedor.Services.Impls
     {
         public async Task<bool> Comment(UserIdentity user, long id, CommentRequest request)
         {
-            if (string.IsNullOrEmpty(request.Text) || string.IsNullOrEmpty(request.AnnotationText))
-                throw new BadRequestException("Le commentaire et l'annotation ne doivent pas être vide");
+            if (string.IsNullOrEmpty(request.Comment))
+                throw new BadRequestException("Le commentaire ne doit pas être vide");
 
             var article = await this._context.Articles
-                .Include(t => t.Comments)
-                .ThenInclude(t => t.Annotations)
                 .FirstOrDefaultAsync(t => t.Id == id)
                 ?? throw new NotFoundException("L'article est introuvable");
             var userSystem = await this._userService.GetCurrentUser(user);
             var comment = new Comment()
             {
-                AnnotationChoice = request.AnnotationChoice,
-                AnnotationText = request.AnnotationText,
-                Author = $"{userSystem.LastName} {userSystem.FirstName}",
                 CreatedAt = DateTime.UtcNow,
-                Designation = request.Text,
-                Status = CommentStatus.Approved,
+                Content = request.Comment,
+                UserId = userSystem.UserId,
+                CommentDocuments = await this._publicationDomain.ToDocuments(request.Sources, userSystem.UserId, DocumentType.COMMENTSOURCE),
                 ArticleId = id,
-                LikeCount = 0,
-                DislikeCount = 0,
                 UpdatedAt = DateTime.UtcNow
             };
             await this._context.Comments.AddAsync(comment);
 
-            comment.Helper = new()
-            {
-                CommentId = comment.Id,
-                UserId = userSystem.Id
-            };
-
-            await this._context.Commentaires.AddAsync(comment.Helper);
-            await this._context.SaveChangesAsync();
-            await this._userLogService.Save(VerbType.Comment, "annotation", comment.Id, userSystem.Id);
-            article.CommentCount = article.Comments.Count();
             await this._context.SaveChangesAsync();
 
             return true;
@@ -71,13 +53,8 @@ namespace Com.Brimedor.Services.Impls
 
         public async Task<ArticleDto> Create(UserIdentity user, CreateArticleRequest request)
         {
-            // calcul du funding goal lorsque un montant en espèce et que le nombre de personne est renseigné
-            if (request.amount > 0 && request.numberGoalContributor > 0)
-            {
-                request.fundingGoal = (request.numberGoalContributor * request.amount);
-            }
             var article = await this._publicationDomain.CreateArticle(user, request);
-            return this._mapper.Map<ArticleDto>(article);
+            return article.ToArticleDto();
         }
 
         public async Task<bool> Upload(UserIdentity user, long id, UploadFilesRequest request)
@@ -103,43 +80,23 @@ namespace Com.Brimedor.Services.Impls
         {
             var article = await this._context.Articles
                 .Include(t => t.Contributors)
-                .Include(t => t.ArticleMedias)
-                .Include(t => t.ArticleThemes)
-                .Include(t => t.Comments)
-                .Include(t => t.SignalContributions)
-                .Include(t => t.Documents)
-                .Include(t => t.Videos)
+                .Include(t => t.Notifications)
+                .Include(t => t.Annotations)
+                .Include(t => t.Comments).ThenInclude(t => t.CommentDocuments)
                 .FirstOrDefaultAsync(t => t.Id == id)
                 ?? throw new NotFoundException("L'article est introuvable");
 
-            var acc = await this._context.Helps.Where(t => t.ArticleId == id).FirstOrDefaultAsync();
-
             this._context.Contributors.RemoveRange(article.Contributors);
-            this._context.ArticleMedias.RemoveRange(article.ArticleMedias);
-            this._context.ArticleThemes.RemoveRange(article.ArticleThemes);
+            this._context.Notifications.RemoveRange(article.Notifications);
             this._context.Comments.RemoveRange(article.Comments);
-            this._context.SignalContributions.RemoveRange(article.SignalContributions);
-            this._context.Documents.RemoveRange(article.Documents);
-            this._context.Videos.RemoveRange(article.Videos);
+            this._context.Signalements.RemoveRange(this._context.Signalements.Where(t => t.Comment.ArticleId == id || t.AnnotationItem.Annotation.ArticleId == id));
+            this._context.Documents.RemoveRange(article.Comments.SelectMany(t => t.CommentDocuments));
+            this._context.Annotations.RemoveRange(article.Annotations);
 
-            if (acc != null)
-            {
-                var annotations = await this._context.Annotations
-                    .Where(t => t.AccountId == acc.Id)
-                    .ToListAsync();
-                this._context.Annotations.RemoveRange(annotations);
-
-                var docs = await this._context.AnnotationDocuments
-                    .Where(t => t.AccountId == acc.Id)
-                    .ToListAsync();
-                this._context.AnnotationDocuments.RemoveRange(docs);
-
-                var videos = await this._context.AnnotationVideos
-                    .Where(t => t.AccountId == acc.Id)
-                    .ToListAsync();
-                this._context.AnnotationVideos.RemoveRange(videos);
-                this._context.Helps.Remove(acc);
-            }
+            var docs = await this._context.Documents
+                .Where(t => t.ArticleId == id || t.Contributor.ArticleId == id || t.AnnotationItem.Annotation.ArticleId == id)
+                .ToListAsync();
+            this._context.Documents.RemoveRange(docs);
 
             this._context.Articles.Remove(article);
             await this._context.SaveChangesAsync();
@@ -150,25 +107,25 @@ namespace Com.Brimedor.Services.Impls
         public async Task<bool> ToggleFollow(UserIdentity user, long id)
         {
             var article = await this._context.Articles
-                .Include(t => t.FollowUpUsers)
+                .Include(t => t.Followers)
                 .FirstOrDefaultAsync(t => t.Id == id)
                 ?? throw new NotFoundException(DefaultErrors.ARTICLE_NOT_FOUND);
 
             var userSystem = await this._userService.GetCurrentUser(user);
-            FollowUp? result = article.FollowUpUsers.FirstOrDefault(t => t.UserId == userSystem.Id);
+            Follower? result = article.Followers.FirstOrDefault(t => t.UserId == userSystem.UserId);
             if (result == null)
             {
-                var followUp = new FollowUp()
+                var followUp = new Follower()
                 {
-                    UserId = userSystem.Id,
-                    IsFollowingArticle = true
+                    UserId = userSystem.UserId,
+                    CreatedAt = DateTime.UtcNow
                 };
-                article.FollowUpUsers.Add(followUp);
-                await this._context.FollowUps.AddAsync(followUp);
+                article.Followers.Add(followUp);
+                await this._context.Followers.AddAsync(followUp);
             }
             else
             {
-                result.IsFollowingArticle = !result.IsFollowingArticle;
+                this._context.Followers.Remove(result);
             }
 
             await this._context.SaveChangesAsync();
@@ -180,26 +137,24 @@ namespace Com.Brimedor.Services.Impls
         {
             var article = await this._context.Articles
                 .Include(t => t.Comments)
-                .Include(t => t.Contributors)
-                .Include(t => t.Videos)
-                .Include(t => t.Category)
-                .Include(t => t.Documents)
-                .Include(t => t.SignalContributions)
-                .Include(t => t.ArticleThemes).ThenInclude(t => t.Theme)
-                .Include(t => t.FollowUpUsers)
-                .Include(t => t.ArticleMedias).ThenInclude(t => t.Media)
+                .Include(t => t.Contributors).ThenInclude(t => t.User)
+                .Include(t => t.Owner)
+                .Include(t => t.Theme)
+                .Include(t => t.ArticleDocuments)
+                .Include(t => t.Supporters).ThenInclude(t => t.User)
+                .Include(t => t.Votes)
+                .Include(t => t.Followers).ThenInclude(t => t.User)
                 .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("L'article est introuvable");
-            var data = this._mapper.Map<ArticleDto>(article);
-            if (article.Videos.Count() > 0)
+            var data = article.ToArticleDto();
+            data.HasVoted = article.Votes.Any(t => t.UserId == user.UserId);
+            if (!string.IsNullOrEmpty(article.VideoUrl))
             {
-                data.VideoUrl = Path.Combine(this._options.CurrentValue.PublicUrl, article.Videos.FirstOrDefault()?.Url ?? "");
-                data.VideoNotAutomaticallyFetched = true;
+                data.VideoUrl = Path.Combine(this._options.CurrentValue.PublicUrl, article.VideoUrl);
             }
-            else if (article.Documents.Count(t => MiscHelpers.AcceptedTypes.Contains(t.Title?.GetMimeType() ?? "")) > 0)
+            else if (article.ArticleDocuments.Count(t => FileManager.IsVideo(t.Name ?? "")) > 0)
             {
-                var document = article.Documents.First(t => MiscHelpers.AcceptedTypes.Contains(t.Title?.GetMimeType() ?? ""));
-                data.VideoUrl = Path.Combine(this._options.CurrentValue.PublicUrl, document.Title ?? "");
-                data.VideoNotAutomaticallyFetched = false;
+                var document = article.ArticleDocuments.First(t => FileManager.IsVideo(t.Name ?? ""));
+                data.VideoUrl = Path.Combine(this._options.CurrentValue.PublicUrl, document.Path ?? "");
             }
 
             return data;
@@ -216,10 +171,12 @@ namespace Com.Brimedor.Services.Impls
             var data = await this._context.Comments
                 .Where(t => t.ArticleId == id)
                 .OrderByDescending(t => t.CreatedAt)
-                .Include(c => c.Helper).ThenInclude(t => t.User)
+                .Include(c => c.User)
+                .Include(c => c.LikeCommentaires)
+                .Include(c => c.CommentDocuments)
                 .ToListAsync();
 
-            return this._mapper.Map<IEnumerable<CommentDto>>(data);
+            return data.ToCommentDto(userIdentity.UserId);
         }
 
         public async Task<bool> Update(UserIdentity user, long id, UpdateArticleRequest request)
@@ -241,7 +198,7 @@ namespace Com.Brimedor.Services.Impls
                 .FirstOrDefaultAsync(t => t.Id == articleId) ?? throw new NotFoundException("L'article est introuvable");
 
             var userCurrent = await this._userService.GetCurrentUser(user);
-            var exists = article.Contributors.FirstOrDefault(t => t.Email == userCurrent.Email);
+            var exists = article.Contributors.FirstOrDefault(t => t.UserId == userCurrent.UserId);
             if (exists != null)
                 throw new BadRequestException("Vous avez déjà participé à cet article");
 
@@ -249,42 +206,32 @@ namespace Com.Brimedor.Services.Impls
             {
                 ArticleId = articleId,
                 CreatedAt = DateTime.UtcNow,
-                Email = userCurrent.Email,
-                Message = request.Message,
-                Phone = userCurrent.PhoneNumber,
-                Name = $"{userCurrent.FirstName} {userCurrent.LastName}",
-                Status = ContributionStatus.Pending,
-                IsContributeFunding = request.IsContributeFunding,
-                Amount = request.AmountFunding,
-                IsContributeItem = request.IsContributeItem,
-                Item = request.Item,
-                Category = request.Category,
-                Logistic = request.Logistic,
-                IsContributeService = request.IsContributeService,
-                Service = request.Service,
+                Email = request.Email,
+                UserId = userCurrent.UserId,
+                Resource = request.Resource,
+                Fullname = request.Fullname,
+                Links = request.Links,
+                ContributorDocuments = await this._publicationDomain.ToDocuments(request.Documents, userCurrent.UserId, DocumentType.CONTRIBUTION),
+                Status = Status.PENDING,
                 UpdatedAt = DateTime.UtcNow
             };
 
             await this._context.Contributors.AddAsync(contribution);
             await this._context.SaveChangesAsync();
-            await this._userLogService.Save(VerbType.Contribute, "request_contribution", articleId, userCurrent.Id);
 
-            var keys = UserConnectionHelper.GetUserCon(article.Email);
-            Domains.Entities.Notification smsNotify;
+            var keys = this._socketService.Sockets.Where(t => t.Value == article.OwnerId).Select(t => t.Key).ToList();
+            CreateNotificationRequest smsNotify;
 
-            smsNotify = new Domains.Entities.Notification()
+            smsNotify = new CreateNotificationRequest()
             {
-                ChangeId = article.Id,
-                UserId = article.UserId,
-                CreatedAt = DateTime.UtcNow,
-                Message = $"{userCurrent.FirstName + ' ' + userCurrent.LastName} à participé à votre article {article.Title}",
-                IsRead = NotificationReadStatus.NotRead,
-                Status = NotificationStatus.Valid,
-                Type = NotificationType.Contribution,
-                UpdatedAt = DateTime.UtcNow
+                ArticleId = article.Id,
+                ReceiverId = article.OwnerId,
+                SenderId = userCurrent.UserId,
+                Subject = "Nouvelle contribution",
+                Content = $"{userCurrent.Firstname + ' ' + userCurrent.Lastname} à participé à votre article {article.Title}",
+                Category = NotificationCategory.CONTRIBUTION_REQUEST
             };
-            await this._context.Notifications.AddAsync(smsNotify);
-            await this._context.SaveChangesAsync();
+            await this._notificationService.Save(smsNotify);
             if (keys.Count() > 0) // if they are som open connection with this Id on signal R
             {
                 foreach (string key in keys)
@@ -292,7 +239,7 @@ namespace Com.Brimedor.Services.Impls
                     string timedate = DateTime.Now.ToString();
                     await this._notificationHubContext.Clients
                     .Client(key)
-                    .SendAsync("Message", $"{userCurrent.FirstName} {userCurrent.LastName}  a participé à votre publication {article.Title}"
+                    .SendAsync(Constants.OnUserContribute, $"{userCurrent.Firstname} {userCurrent.Lastname}  a participé à votre publication {article.Title}"
                     + "|" + smsNotify.Id + "|" + timedate);
                 }
             }
@@ -305,12 +252,12 @@ namespace Com.Brimedor.Services.Impls
             var contribution = await this._context.Contributors
                 .Include(t => t.Article)
                 .FirstOrDefaultAsync(t => t.Id == contributionId) ?? throw new NotFoundException("La contribution est introuvable");
-            if (contribution.Status == ContributionStatus.Approved)
+            if (contribution.Status == Status.APPROVED)
                 throw new BadRequestException("La contribution a été déjà approuvé");
-            if (contribution.Status == ContributionStatus.Denied)
+            if (contribution.Status == Status.REJECTED)
                 throw new BadRequestException("La contribution a été déjà rejeté");
 
-            contribution.Status = request.Status;
+            contribution.Status = Enum.Parse<Status>(request.Status);
             await this._context.SaveChangesAsync();
             return true;
         }
@@ -319,20 +266,15 @@ namespace Com.Brimedor.Services.Impls
         {
             var data = await this._context.Themes
                 .ToListAsync();
-            return this._mapper.Map<IEnumerable<ThemeDto>>(data);
+            return data.ToThemeDto();
         }
 
         public async Task<bool> UpdateStatus(UserIdentity user, long id, UpdateStatusRequest request)
         {
-            var contribution = await this._context.Contributors
-                .Include(t => t.Article)
-                .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("La contribution est introuvable");
-            if (contribution.Status == ContributionStatus.Approved)
-                throw new BadRequestException("La contribution a été déjà approuvée");
-            if (contribution.Status == ContributionStatus.Denied)
-                throw new BadRequestException("La contribution a été déjà rejetée");
+            var article = await this._context.Articles
+                .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException(DefaultErrors.ARTICLE_NOT_FOUND);
 
-            contribution.Status = request.Status;
+            article.Status = Enum.Parse<Status>(request.Status);
             await this._context.SaveChangesAsync();
 
             return true;
@@ -344,7 +286,7 @@ namespace Com.Brimedor.Services.Impls
             Domains.Models.NotificationContext? notification;
             if (isComment)
             {
-                if (request.TypeSignalement == TypeSignalement.Signalement && string.IsNullOrEmpty(request.Reason))
+                if (string.IsNullOrEmpty(request.Raison))
                 {
                     throw new BadRequestException("Veuillez renseigner le motif du signalement");
                 }
@@ -352,30 +294,25 @@ namespace Com.Brimedor.Services.Impls
                 if (isComment)
                 {
                     var comment = await this._context.Comments
-                        .Include(t => t.Helper).ThenInclude(t => t.User)
+                        .Include(t => t.User)
                         .Include(t => t.Article)
                         .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("Le commentaire est introuvable");
 
-                    var userSystem = await this._userService.GetCurrentUser(user);
-                    var currentUserComment = comment.Helper.User;
-
-                    comment.TypeSignalement = request.TypeSignalement;
-                    comment.SignalOrReported = true;
-                    comment.Author = $"{userSystem.LastName} {userSystem.FirstName}";
+                    var currentUserComment = comment.User;
 
                     // signalement commentaire 
                     var signalementDto = await this._publicationDomain
                         .CreateSignalement(user, request, false, comment.Id);
 
                     // notification
-                    if (request.TypeSignalement == TypeSignalement.Signalement)
+                    if (currentUserComment != null)
                     {
                         message = $"a signalé votre commentaire sur l'article {comment.Article.Title}";
                         notification = new Domains.Models.NotificationContext
                         {
                             Message = message,
-                            UserId = currentUserComment?.Id,
-                            Type = Domains.Entities.NotificationType.Signalement
+                            UserId = currentUserComment?.UserId,
+                            Type = NotificationType.SIGNALEMENT_REQUEST
                         };
                         await this._publicationDomain.SendNotification(user, notification);
                     }
@@ -383,32 +320,21 @@ namespace Com.Brimedor.Services.Impls
             }
             else
             {
-                var annotation = await this._context.Annotations
-                    .Include(t => t.Contributor)
-                    .Include(t => t.Account)
-                    .Include(t => t.Article)
+                var annotation = await this._context.AnnotationItems
+                    .Include(t => t.User)
                     .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("L'annotation est introuvable");
-
-                var userSystem = await this._userService.GetCurrentUser(user);
-                var creator = annotation.Contributor;
-                annotation.AnnotationType = AnnotationType.ContributionSignal;
-                annotation.ContributorId = creator?.Id;
-                annotation.CreatorEmail = user.Identifier;
-                annotation.CreatorPhone = user.PhoneNumber;
-                annotation.CreatorName = $"{userSystem.FirstName} {userSystem.LastName}";
-                await this._context.SaveChangesAsync();
 
                 // signalement annotation 
                 var signalementDto = await this._publicationDomain
                     .CreateSignalement(user, request, true, annotation.Id);
-                if (annotation.Contributor != null)
+                if (annotation.User != null)
                 {
-                    message = $"a signalé votre commentaire. ({annotation.Designation})";
+                    message = $"a signalé votre commentaire. ({annotation.Content})";
                     notification = new Domains.Models.NotificationContext
                     {
                         Message = message,
-                        UserId = annotation.Contributor.Id,
-                        Type = Domains.Entities.NotificationType.Signalement
+                        UserId = annotation.User.UserId,
+                        Type = NotificationType.SIGNALEMENT_REQUEST
                     };
                     await this._publicationDomain.SendNotification(user, notification);
                 }
@@ -418,32 +344,32 @@ namespace Com.Brimedor.Services.Impls
 
         public async Task<bool> ApproveOrRejectSignalement(UserIdentity user, long idSignalement, bool approve = true)
         {
-            var signalement = await this._context.SignalContributions
-                .Include(t => t.Article).ThenInclude(t => t.Category)
-                .Include(t => t.Article).ThenInclude(t => t.ArticleMedias).ThenInclude(t => t.Media)
-                .Include(t => t.Article).ThenInclude(t => t.Documents)
+            var signalement = await this._context.Signalements
+                .Include(t => t.Comment).ThenInclude(t => t.Article)
+                .Include(t => t.Comment).ThenInclude(t => t.User)
+                .Include(t => t.AnnotationItem).ThenInclude(t => t.Annotation).ThenInclude(t => t.Article)
+                .Include(t => t.AnnotationItem).ThenInclude(t => t.User)
                 .FirstOrDefaultAsync(t => t.Id == idSignalement) ?? throw new NotFoundException("Le signalement est introuvable");
 
-            signalement.Status = approve ? SignalStatus.Approve :
-                SignalStatus.Reject;
+            signalement.Statut = approve ? ReportingStatus.APPROVED :
+                ReportingStatus.REJECTED;
+            var article = signalement.Comment?.Article ?? signalement.AnnotationItem?.Annotation?.Article;
+            var author = signalement.Comment?.User ?? signalement.AnnotationItem?.User;
             if (approve)
             {
                 var auth_user = await this._userService.GetCurrentUser(user);
-                var data = $"Votre annonce intitulé {signalement.Article?.Title ?? ""} a été retourné rectification pour " + "\n" +
-                    $"{signalement?.Description ?? ""}" + "\n" +
+                var data = $"Votre annonce intitulé {article?.Title ?? ""} a été retourné rectification pour " + "\n" +
+                    $"{signalement?.AutreRaison ?? signalement?.RaisonSignalement?.ToString() ?? ""}" + "\n" +
                     $"Veuillez editer votre annonce pour rectification" + "\n" +
-                    $"Notification envoyé par {auth_user?.FirstName + " " + auth_user?.LastName + " (" + auth_user?.PhoneNumber + ")"}";
+                    $"Notification envoyé par {auth_user?.Firstname + " " + auth_user?.Lastname + " (" + auth_user?.PhoneNumber + ")"}";
 
-                this._notificationHelper.SendEmail(new Services.FcmOptions()
-                {
-                    Data = NotificationStructure.HmtlTemplated(data),
-                    EmailObject = MailSubjectConstant.SendReponse(signalement?.Article?.Title ?? "", auth_user),
-                    Subject = MailSubjectConstant.SendReponse(signalement?.Article?.Title ?? "", auth_user),
-                    Title = "Un signalement a été signalé sur votre annonce : " + signalement?.Article?.Title ?? "",
-                    UserIds = new List<long?> { signalement?.Article?.UserId },
-                    ChangeId = signalement?.Article?.Id,
-                    Type = FcmNotificationType.Signal
-                });
+                await this.NotifyUsers(new List<User> { author }, "Un signalement a été signalé sur votre annonce : " + article?.Title ?? "",
+                    data, article?.Id, NotificationCategory.INTERATION, Constants.OnSignalStatusChange);
+            }
+            else
+            {
+                await this.NotifyUsers(new List<User> { author }, "Un signalement sur votre annonce a été rejeté : " + article?.Title ?? "",
+                    $"Le signalement de votre contenu sur l'annonce {article?.Title ?? ""} a été rejeté", article?.Id, NotificationCategory.INTERATION, Constants.OnSignalStatusChange);
             }
             await this._context.SaveChangesAsync();
             return true;
@@ -459,10 +385,11 @@ namespace Com.Brimedor.Services.Impls
         {
             var data = await this._context.Contributors
                 .Include(t => t.Article)
+                .Include(t => t.User)
+                .Include(t => t.ContributorDocuments)
                 .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("La contribution est introuvable");
 
-            var result = this._mapper.Map<ContributorDto>(data);
-            result.IsMine = data.Article?.UserId == userIdentity.UserId;
+            var result = data.ToContributorDto();
 
             return result;
         }
@@ -473,48 +400,32 @@ namespace Com.Brimedor.Services.Impls
             var userSystem = await this._userService.GetCurrentUser(user);
 
             var commentaire = await this._context.Comments
-                .Include(t => t.Helper).ThenInclude(t => t.User)
-                .Include(t => t.LikeDislikeCommentaires)
-                .FirstOrDefaultAsync(t => t.Id == comId
-                 && t.IsComment == true)
+                .Include(t => t.LikeCommentaires)
+                .FirstOrDefaultAsync(t => t.Id == comId)
                 ?? throw new NotFoundException("Le commentaire est introuvable");
 
-            if (userSystem.Id == commentaire.Helper.User.Id)
+            if (userSystem.UserId == commentaire.UserId)
                 throw new ForbiddenException(RuleYouCantLikeError());
 
-            var likeCommentaire = commentaire.LikeDislikeCommentaires
-                .FirstOrDefault(t => t.UserId == userSystem.Id);
+            var likeCommentaire = commentaire.LikeCommentaires
+                .FirstOrDefault(t => t.UserId == userSystem.UserId);
             if (likeCommentaire != null)
             {
                 if (like && likeCommentaire.Like == true)
                 {
-                    commentaire.LikeCount -= 1;
-                    int diff = commentaire.LikeCount - commentaire.DislikeCount;
-                    commentaire.Score = ((float)diff / (commentaire.LikeCount + commentaire.DislikeCount)) * 100;
-                    likeCommentaire.Like = false;
+                    this._context.LikeCommentaires.Remove(likeCommentaire);
                 }
                 else if (like && likeCommentaire.Like != true)
                 {
-                    commentaire.LikeCount += 1;
-                    commentaire.DislikeCount -= 1;
-                    int diff = commentaire.LikeCount - commentaire.DislikeCount;
-                    commentaire.Score = ((float)diff / (commentaire.LikeCount + commentaire.DislikeCount)) * 100;
                     likeCommentaire.Like = true;
                 }
                 else if (!like && likeCommentaire.Like == true)
                 {
-                    commentaire.LikeCount -= 1;
-                    commentaire.DislikeCount += 1;
-                    int diff = commentaire.LikeCount - commentaire.DislikeCount;
-                    commentaire.Score = ((float)diff / (commentaire.LikeCount + commentaire.DislikeCount)) * 100;
                     likeCommentaire.Like = false;
                 }
                 else if (!like && likeCommentaire.Like == false)
                 {
-                    commentaire.DislikeCount -= 1;
-                    int diff = commentaire.LikeCount - commentaire.DislikeCount;
-                    commentaire.Score = ((float)diff / (commentaire.LikeCount + commentaire.DislikeCount)) * 100;
-                    likeCommentaire.Like = true;
+                    this._context.LikeCommentaires.Remove(likeCommentaire);
                 }
                 else
                 {
@@ -524,23 +435,16 @@ namespace Com.Brimedor.Services.Impls
             }
             else
             {
-                var likeHelper = new LikeDislikeCommentaire()
+                var likeHelper = new LikeCommentaire()
                 {
-                    CommentaireId = commentaire.Id,
-                    UserId = userSystem.Id,
+                    CommentId = commentaire.Id,
+                    UserId = userSystem.UserId,
                     Like = like
                 };
-                if (like)
-                    commentaire.LikeCount += 1;
-                else
-                    commentaire.DislikeCount += 1;
-                int diff = commentaire.LikeCount - commentaire.DislikeCount;
-                commentaire.Score = ((float)diff / (commentaire.LikeCount + commentaire.DislikeCount)) * 100;
 
-                await this._context.LikeDislikeCommentaires.AddAsync(likeHelper);
+                await this._context.LikeCommentaires.AddAsync(likeHelper);
                 await this._context.SaveChangesAsync();
             }
-            await this._userLogService.Save(like ? VerbType.Like : VerbType.Hate, "like_dislike_comment", commentaire.Id);
 
             return true;
         }
@@ -548,26 +452,22 @@ namespace Com.Brimedor.Services.Impls
         public async Task<bool> VoteProject(UserIdentity user, long articleId, bool aproved, string comment)
         {
             string? commentValue = string.IsNullOrEmpty(comment) ? "" :
-                StringHelper.RemoveSpecialCharacteres(comment);
+                comment.RemoveSpecialCharacters();
             if (!aproved && (string.IsNullOrEmpty(commentValue) || string.IsNullOrWhiteSpace(commentValue)))
             {
                 throw new BadRequestException("Veuillez renseigner le commentaire pour cette notation");
             }
 
             var article = await this._context.Articles
-                .Include(t => t.ArticleThemes)
-                    .ThenInclude(t => t.Theme)
-                .Include(t => t.Category)
-                .Include(t => t.Village)
-                .Include(t => t.User)
+                .Include(t => t.Owner)
                 .Include(t => t.Votes)
                 .ThenInclude(t => t.User)
                 .FirstOrDefaultAsync(t => t.Id == articleId) ?? throw new NotFoundException(DefaultErrors.ARTICLE_NOT_FOUND);
 
-            if (article.Status != ArticleStatus.Draft)
+            if (article.Status != Status.PENDING)
                 throw new BadRequestException(DefaultErrors.ARTICLE_STATUS_ARE_NOT_DRAFT);
 
-            if (article.ExpiredAt == null || article.ExpiredAt.Value.ToUniversalTime() < DateTimeOffset.UtcNow)
+            if (article.CreatedAt.AddDays(7) < DateTime.UtcNow)
             {
                 await this.UpdateProjectStatusAfter7Days();
                 throw new VoteProjectForbiddenException(DefaultErrors.ARTICLE_IS_OVER);
@@ -579,21 +479,20 @@ namespace Com.Brimedor.Services.Impls
                 throw new UserNotFoundException("Utilisateur non trouvé. Veuillez vous authentifier");
             }
 
-            bool IsCreator = article.UserId == userClaim.Id &&
-                article.User.ApprovalLocked == false;
+            bool IsCreator = article.OwnerId == userClaim.UserId;
 
             if (IsCreator)
             {
                 throw new ForbiddenException("Vous ne pouvez pas noter votre annonce.");
             }
 
-            var vote = new ProjectVote
+            var vote = new Vote
             {
                 ArticleId = articleId,
-                Aproved = aproved,
+                IsAproved = aproved,
                 Comment = commentValue ?? "",
                 CreatedAt = DateTime.UtcNow,
-                CreatorId = userClaim.Id
+                UserId = userClaim.UserId
             };
             await this._context.Votes.AddAsync(vote);
 
@@ -606,92 +505,35 @@ namespace Com.Brimedor.Services.Impls
         public async Task UpdateProjectStatusAfter7Days()
         {
             var articles = await this._context.Articles
-                .Include(t => t.Category)
+                .Include(t => t.Owner)
                 .Include(t => t.Votes)
-                .Include(t => t.ArticleMedias).ThenInclude(t => t.Media)
-                .Where(t => t.Status == ArticleStatus.Draft)
-                .Where(t => t.ExpiredAt != null && t.ExpiredAt >= DateTime.UtcNow)
+                .Where(t => t.Status == Status.PENDING)
+                .Where(t => t.CreatedAt.AddDays(7) < DateTime.UtcNow)
                 .ToListAsync();
 
             foreach (var article in articles)
             {
-                var result = await this._publicationDomain.VoteProcess(article.Id);
-                await this._context.SaveChangesAsync();
-
-                if ((result.IsValid == VoteAutomaticalReply.NotValidated) && 
-                    article.Block == BlockType.Stop)
-                {
-                    var motifs = await this._context.VoteMotifs.Where(t => t.UserId == null).ToListAsync();
-                    motifs.ForEach(val => val.UserId = article.UserId);
-                    this._context.VoteMotifs.AddRange(motifs);
-                    await this._context.SaveChangesAsync();
-
-                    var _hash = MotifsHelper.UniqueHashOrigin;
-                    var _hashStatus = article.Status == ArticleStatus.NotValidated;
-                    var _moti_exists = motifs.FirstOrDefault(t => t.HashOrigin == _hash && t.Done == _hashStatus);
-
-                    // for now choose one of motif for more clean process
-                    if (_moti_exists == null)
-                    {
-                        var motif = new VoteMotif()
-                        {
-                            ArticleId = article.Id,
-                            UserId = article.UserId,
-                            CreatedAt = DateTime.UtcNow,
-                            Done = _hashStatus,
-                            CreatorId = article.UserId,
-                            TextToSend = article.Status == ArticleStatus.NotValidated ? motifs[18].TextToSend :
-                                motifs[17].TextToSend,
-                            HashOrigin = _hash
-                        };
-                        this._context.VoteMotifs.Add(motif);
-                        await this._context.SaveChangesAsync();
-                    }
-                    continue;
-                }
-
                 // for default system
-                var votesApproved = article.Votes.Where(t => t.Aproved == true).ToList();
+                var votesApproved = article.Votes.Where(t => t.IsAproved == true).ToList();
 
                 int numberVotesApproved = votesApproved.Count();
-                int numberVotesNotApproved = article.Votes.Where(t => t.Aproved == false).Count();
+                int numberVotesNotApproved = article.Votes.Where(t => t.IsAproved == false).Count();
 
-                var _output = result.IsValid == VoteAutomaticalReply.Accepted ? MotifsHelper.Accepted(numberVotesApproved,
-                    numberVotesNotApproved) : MotifsHelper.NotValidated(numberVotesApproved ,
-                    numberVotesNotApproved );
-
-                if (result.IsValid == VoteAutomaticalReply.NotValidated)
+                if (numberVotesNotApproved > numberVotesApproved)
                 {
-                    article.Status = ArticleStatus.NotValidated;
-                    var notification_send = this._notificationHelper.SendEmail(new Services.FcmOptions()
-                    {
-                        Data = NotificationStructure.HmtlTemplated(_output.Notification),
-                        EmailObject = MailContent.NotifyEmailObject(_output.Message),
-                        Subject = MailContent.NotifyEmailObject(_output.Message),
-                        Title = _output.Message,
-                        UserIds = new List<long?> { article.UserId },
-                        ChangeId = article.Id,
-                        Type = FcmNotificationType.Signal
-                    });
+                    article.Status = Status.REJECTED;
+                    await this.NotifyUsers(new List<User> { article.Owner }, $"Votre projet {article.Title} n'a pas été validé",
+                        $"Le comité n'a pas validé votre projet {article.Title} : {numberVotesApproved} vote(s) pour, {numberVotesNotApproved} vote(s) contre.",
+                        article.Id, NotificationCategory.PROJECT, Constants.OnArticleStatusChange);
                 }
                 else // validate if 7 day
                 {
-                    article.Status = ArticleStatus.Validated;
+                    article.Status = Status.APPROVED;
 
                     // send notification
-                    string? image = ImageHelper.GetFileFirstAvalaibleImage(article.ArticleMedias.Select(t => t.Media).ToList());
-                    var notification_send = this._notificationHelper.SendEmail(new Services.FcmOptions()
-                    {
-                        Data = NotificationStructure.HmtlTemplated(_output.Notification),
-                        EmailObject = MailContent.NotifyEmailObject(_output.Message),
-                        Subject = MailContent.NotifyEmailObject(_output.Message),
-                        Title = _output.Message,
-                        ImageUrl = image,
-                        UserIds = new List<long?> { article.UserId },
-                        ChangeId = article.Id,
-                        Type = FcmNotificationType.Signal
-                    });     
-                    article.Block = BlockType.Stop; /// STOP BLOCKING FROM NOW ON
+                    await this.NotifyUsers(new List<User> { article.Owner }, $"Votre projet {article.Title} a été validé",
+                        $"Votre projet {article.Title} est validé : {numberVotesApproved} vote(s) pour, {numberVotesNotApproved} vote(s) contre.",
+                        article.Id, NotificationCategory.PROJECT, Constants.OnArticleStatusChange);
                 }
                 await this._context.SaveChangesAsync();
             }
@@ -700,52 +542,53 @@ namespace Com.Brimedor.Services.Impls
         public async Task<bool> DeleteComment(UserIdentity user, long id)
         {
             var comment = await this._context.Comments
-                .Include(t => t.Helper).ThenInclude(t => t.User)
-                .Include(t => t.Additionals)
-                .Include(t => t.LikeDislikeCommentaires)
+                .Include(t => t.User)
+                .Include(t => t.CommentDocuments)
+                .Include(t => t.LikeCommentaires)
                 .FirstOrDefaultAsync(t => t.Id == id)
                 ?? throw new NotFoundException("Le commentaire est introuvable");
 
             var currentUser = await this._userService.GetCurrentUser(user);
-            if (currentUser.Id != comment.Helper.User.Id)
+            if (currentUser.UserId != comment.UserId)
                 throw new ForbiddenException(DefaultErrors.OPERATION_IS_FORBIDDEN);
 
             string message = "Ce commentaire ne vous appartient plus";
-            var comments = UserConnectionHelper.GetUserCon(comment.Helper.User.Email);
+            var comments = this._socketService.Sockets.Where(t => t.Value == comment.UserId).Select(t => t.Key).ToList();
 
-            var notifications = $"{comment.Author} a supprimé son commentaire";
-            this._context.Commentaires.Remove(comment.Helper);
+            var notifications = $"{comment.User.Firstname} {comment.User.Lastname} a supprimé son commentaire";
+            this._context.Signalements.RemoveRange(this._context.Signalements.Where(t => t.CommentId == id));
             this._context.Comments.Remove(comment);
-            this._context.MessageUsers.RemoveRange(comment.Additionals);
-            this._context.LikeDislikeCommentaires.RemoveRange(comment.LikeDislikeCommentaires);
+            this._context.Documents.RemoveRange(comment.CommentDocuments);
+            this._context.LikeCommentaires.RemoveRange(comment.LikeCommentaires);
             await this._context.SaveChangesAsync();
 
             foreach (string key in comments)
             {
-                await this._commentHubContext.Clients
+                await this._notificationHubContext.Clients
                 .Client(key)
                 .SendAsync($"CommentDeleted{comment.ArticleId}", message);
             }
-            await this._notificationDisconnected.NotifyDisconnectedUserAsync(comment.Helper.UserId, notifications);
+            if (comments.Count == 0)
+                await this._notificationService.Save(new CreateNotificationRequest { Subject = notifications, Content = message, ArticleId = comment.ArticleId, ReceiverId = comment.UserId, Category = NotificationCategory.INTERATION });
 
             return true;
         }
 
         public async Task<bool> DeleteSignal(UserIdentity user, long idSignal)
         {
-            var exist = await this._context.SignalContributions.FindAsync(idSignal) ?? throw new NotFoundException("Reference du signalement non existant");
-            this._context.SignalContributions.Remove(exist);
+            var exist = await this._context.Signalements.FindAsync(idSignal) ?? throw new NotFoundException("Reference du signalement non existant");
+            this._context.Signalements.Remove(exist);
             await this._context.SaveChangesAsync();
             return true;
         }
 
         public async Task CreateVotingReminderNotification()
         {
+            var committee = await this._context.Users.Where(t => t.VoteEnabled && t.DeletedAt == null).ToListAsync();
             var draftArticles = await this._context.Articles
-                .Include(t => t.Notifications)
                 .Include(t => t.Votes)
-                .Where(t => t.Status == ArticleStatus.Draft)
-                .Where(t => t.ExpiredAt != null && t.ExpiredAt - DateTime.UtcNow <= TimeSpan.FromDays(7))
+                .Where(t => t.Status == Status.PENDING)
+                .Where(t => t.CreatedAt.AddDays(7) > DateTime.UtcNow)
                 .ToListAsync();
             foreach (var article in draftArticles)
             {
@@ -757,35 +600,12 @@ namespace Com.Brimedor.Services.Impls
                     var data = $"Un projet est actuellement en cours pour être validé. Vous avez la possibilité de noter ce projet." +
                         $"En évaluant ce projet, vous contribuez à sélectionner un projet de qualité. Une validation nécessite l'acceptation de tous les critères demandés." +
                         $"Votre évaluation est essentielle pour soutenir ou rejeter le projet.";
-                    if (article.Notifications.Count(t => t.Type == NotificationType.Remainder) == 0)
+                    if (!article.RemindVotingSent)
                     {
-                        await this._notificationHelper.NotifyUsers(new Services.FcmOptions
-                        {
-                            ChangeId = article.Id,
-                            Type = FcmNotificationType.Remainder,
-                            Data = NotificationStructure.HmtlTemplated(head + data + MailContent.EmailNotification),
-                            ImageUrl = null,
-                            EmailObject = "Relevez le defi !",
-                            Title = "Rappel de votation",
-                            UserIds = article.Votes.Select(t => t.UserId).ToList()
-                        });
+                        await this.NotifyUsers(committee.Where(t => !article.Votes.Any(v => v.UserId == t.UserId)), "Rappel de votation",
+                            data, article.Id, NotificationCategory.PROJECT, Constants.OnVoting, head + data);
 
-                        // SaveNotification article + votants
-
-                        var users = article.Votes.Select(t => t.UserId).Append(article.UserId);
-                        foreach (var user in users)
-                        {
-                            var notification = new Domains.Entities.Notification
-                            {
-                                UserId = user,
-                                Message = data,
-                                ArticleId = article.Id,
-                                CreatedAt = DateTime.UtcNow,
-                                UpdatedAt = DateTime.UtcNow,
-                                Type = NotificationType.Remainder,
-                            };
-                            await this._context.Notifications.AddAsync(notification);
-                        }
+                        article.RemindVotingSent = true;
                         await this._context.SaveChangesAsync();
                     }
                 }

@@ -1,4 +1,3 @@
-using Com.Brimedor.Domains.DateHandler;
 using Com.Brimedor.Domains.DTOs;
 using Com.Brimedor.Domains.DTOs.Assemblers;
 using Com.Brimedor.Domains.Entities;
@@ -7,7 +6,6 @@ using Com.Brimedor.Models.Response;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Com.Brimedor.Domains.Helpers;
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.Enums;
 using System.Data;
@@ -24,8 +22,7 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
     public static class ArticleAssembler
     {
         /// <summary>
-        /// With onlyActive true, inactive contributors are dropped from the list. With false, all
-        /// are kept.
+        /// With onlyActive true, only approved contributors are listed. With false, all are kept.
         /// </summary>
         public static ArticleDto ToArticleDto(this Article u, bool onlyActive = true)
         {
@@ -38,27 +35,45 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             {
                 Id = u.Id,
                 Title = u.Title,
-                Body = u.Body,
-                Picture = u.Picture,
-                MasterType = u.MasterType,
-                ArticleType = u.ArticleType,
-                Status = u.Status,
-                Remark = u.Remark,
-                NbDislike = u.NbDislike,
-                NbLike = u.NbLike,
-                NbComment = u.NbComment,
-                NbComplaint = u.NbComplaint,
-                IsActive = u.IsActive,
-                CreatedDate = u.CreatedDate,
-                UpdatedDate = u.UpdatedDate,
-                PrincipalContributor = u.PrincipalContributor?.ToUserLightDto(),
-                Contributors = u.Contributors?.Where(c=> !onlyActive || c.IsActive).Select(c => c.ToContributorLightDto()).ToList(),
+                Description = u.Description,
+                CoverImage = u.CoverImage,
+                FundingAmount = u.FundingAmount,
+                FundingCollected = u.FundingCollected,
+                Status = u.Status.ToString(),
+                CommentCount = u.Comments?.Count ?? 0,
+                CreatedAt = u.CreatedAt,
+                UpdatedAt = u.UpdatedAt,
+                Owner = u.Owner?.ToUserDto(),
+                Contributors = u.Contributors?.Where(c=> !onlyActive || c.Status == Status.APPROVED).Select(c => c.User.ToUserLightDto()).ToList(),
+                Supporters = u.Supporters?.Select(s => s.User.ToUserLightDto()).ToList(),
+                Followers = u.Followers?.Select(f => f.User.ToUserLightDto()).ToList(),
                 Theme = u.Theme?.ToThemeDto(),
+                Regime = u.Regime?.ToString(),
+                IsFundingRequest = u.IsFundingRequest,
+                Formats = u.Formats?.Select(f => f.ToString()).ToList(),
+                OtherFormat = u.OtherFormat,
+                Resources = u.Resources,
+                OtherResource = u.OtherResource,
+                Documents = u.ArticleDocuments?.Where(d => d.Type == DocumentType.ARTICLE).ToDocumentDto().ToList(),
+                Sources = u.ArticleDocuments?.Where(d => d.Type == DocumentType.ARTICLESOURCE).ToDocumentDto().ToList(),
+                SourcesDraft = u.ArticleDocuments?.Where(d => d.Type == DocumentType.ARTICLESOURCEDRAFT).ToDocumentDto().ToList(),
+                TitleDraft = u.TitleDraft,
+                CoverImageDraft = u.CoverImageDraft,
+                DescriptionDraft = u.DescriptionDraft,
+                ProposalId = u.ProposalId,
+                DescriptionProposition = u.DescriptionProposition,
+                TokenUri = u.TokenUri,
+                TokenId = u.TokenId,
+                StartDate = u.StartDate,
+                VoteCount = u.Votes?.Count ?? 0,
+                VoteApprovedCount = u.Votes?.Count(v => v.IsAproved) ?? 0,
+                VideoUrl = u.VideoUrl,
+                AudioUrl = u.AudioUrl,
             };
         }
 
         /// <summary>
-        /// Lighter article view for lists; user is optional and only drives IsLikedOrDisliked.
+        /// Lighter article view for lists; user is optional and only drives HasVoted.
         /// </summary>
         public static ArticleLightDto ToArticleLightDto(this Article u, UserIdentity user = null)
         {
@@ -71,20 +86,36 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             {
                 Id = u.Id,
                 Title = u.Title,
-                Body = u.Body,
-                CreatedDate = u.CreatedDate,
-                NbComment = u.NbComment,
-                Picture = u.Picture,
-                Status = u.Status,
-                UpdatedDate = u.UpdatedDate,
-                NbDislike = u.NbDislike,
-                NbLike = u.NbLike,
-                NbComplaint = u.NbComplaint,
-                IsActive = u.IsActive,
-                Manager = u.PrincipalContributor.ToUserLightDto(),
-                Contributors = u.Contributors?.Select(c => c.ToContributorLightDto()).ToList(),
+                Description = u.Description,
+                CreatedAt = u.CreatedAt,
+                BackgroundImageUrl = u.CoverImage,
+                Status = u.Status.ToString(),
+                UpdatedAt = u.UpdatedAt,
+                FundingAmount = u.FundingAmount,
+                FundingCollected = u.FundingCollected,
+                Owner = u.Owner.ToUserLightDto(),
                 Theme = u.Theme.ToThemeDto(),
-                IsLikedOrDisliked = user != null ? u.ArticleInteractions?.Where(l => l.UserId == user.UserId && l.CreatedBy == user.UserId).Select(l => l.Type).FirstOrDefault() : null,
+                Regime = u.Regime?.ToString(),
+                IsFundingRequest = u.IsFundingRequest,
+                Formats = u.Formats?.Select(f => f.ToString()).ToList(),
+                OtherFormat = u.OtherFormat,
+                Resources = u.Resources,
+                OtherResource = u.OtherResource,
+                Documents = u.ArticleDocuments?.Where(d => d.Type == DocumentType.ARTICLE).ToDocumentDto().ToList(),
+                Sources = u.ArticleDocuments?.Where(d => d.Type == DocumentType.ARTICLESOURCE).ToDocumentDto().ToList(),
+                TitleDraft = u.TitleDraft,
+                CoverImageDraft = u.CoverImageDraft,
+                DescriptionDraft = u.DescriptionDraft,
+                ProposalId = u.ProposalId,
+                DescriptionProposition = u.DescriptionProposition,
+                TokenUri = u.TokenUri,
+                TokenId = u.TokenId,
+                HasVoted = user != null && u.Votes?.Any(v => v.UserId == user.UserId) == true,
+                VoteCount = u.Votes?.Count ?? 0,
+                VoteApprovedCount = u.Votes?.Count(v => v.IsAproved) ?? 0,
+                StartDate = u.StartDate,
+                VideoUrl = u.VideoUrl,
+                AudioUrl = u.AudioUrl,
             };
         }
 
@@ -95,8 +126,7 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             => j?.Map(j => j.ToArticleLightDto(user));
 
         /// <summary>
-        /// Recursive: each reply is mapped the same way with the same userId, so nested replies are
-        /// included to any depth.
+        /// userId marks the caller's own like (true) or dislike (false); null when they have none.
         /// </summary>
         public static CommentDto ToCommentDto(this Comment u, string userId = null)
         {
@@ -108,14 +138,13 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new CommentDto
             {
                 Id = u.Id,
-                Body = u.Body,
-                CreatedDate = u.CreatedDate,
-                UpdatedDate = u.UpdatedDate,
-                IsLikedOrDisliked = userId == null ? null : u.CommentInteractions?.Where(l => l.UserId == userId).Select(l => l.IsLike).FirstOrDefault(),
-                NbLike = u.NbLike,
-                NbDislike = u.NbDislike,
-                Commentator = u.Commentator.ToUserLightDto(),
-                Replies = u.Replies?.OrderByDescending(r => r.CreatedDate).Select(r=> r.ToCommentDto(userId)).ToList(),
+                Content = u.Content,
+                IsLikedOrDisliked = userId == null ? null : u.LikeCommentaires?.Where(l => l.UserId == userId).Select(l => (bool?)l.Like).FirstOrDefault(),
+                NbLike = u.LikeCommentaires?.Count(l => l.Like) ?? 0,
+                NbDislike = u.LikeCommentaires?.Count(l => !l.Like) ?? 0,
+                User = u.User.ToUserLightDto(),
+                Sources = u.CommentDocuments?.ToDocumentDto().ToList(),
+                Signalements = u.Signalements?.ToSignalementDto().ToList(),
             };
         }
         public static IEnumerable<CommentDto> ToCommentDto(this IEnumerable<Comment> j, string userId = null)
@@ -131,10 +160,7 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new ThemeDto
             {
                 Id = u.Id,
-                Code = u.Code,
-                Title = u.Title,
-                CreatedDate = u.CreatedDate,
-                UpdatedDate = u.UpdatedDate,
+                Name = u.Name,
             };
         }
         public static IEnumerable<ThemeDto> ToThemeDto(this IEnumerable<Theme> j)
@@ -150,20 +176,17 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new ContributorDto
             {
                 Id = u.Id,
-                HasBeenInvited = u.HasBeenInvited,
-                Status = u.Status,
-                IsActive = u.IsActive,
-                CreatedDate = u.CreatedDate,
-                UpdatedDate = u.UpdatedDate,
-                Contributor = u.Contributor.ToUserLightDto(),
+                Fullname = u.Fullname,
+                Email = u.Email,
+                Resource = u.Resource,
+                Links = u.Links?.ToList(),
+                Status = u.Status.ToString(),
+                Article = u.Article.ToArticleLightDto(),
+                User = u.User.ToUserLightDto(),
+                ContributorDocuments = u.ContributorDocuments?.ToDocumentDto().ToList(),
             };
         }
 
-        /// <summary>
-        /// IsActive is true only when the contributor is active and has accepted
-        /// (JobStatus.ACCEPTED). A pending or refused contributor shows false even if its flag is
-        /// set.
-        /// </summary>
         public static ContributorLightDto ToContributorLightDto(this Contributor u)
         {
             if (u is null)
@@ -174,10 +197,12 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new ContributorLightDto
             {
                 Id = u.Id,
-                IsActive = u.IsActive && u.Status == JobStatus.ACCEPTED,
-                CreatedDate = u.CreatedDate,
-                Contributor = u.Contributor.ToUserLightDto(),
-                NotificationId = u.Notification != null ? u.Notification.NotificationId : null
+                Fullname = u.Fullname,
+                Email = u.Email,
+                Status = u.Status.ToString(),
+                Resource = u.Resource,
+                Article = u.Article.ToArticleLightDto(),
+                ContributorDocuments = u.ContributorDocuments?.ToDocumentDto().ToList()
             };
         }
 
@@ -194,11 +219,8 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
         {
             return new UploadFilesRequest
             {
-                ArticleQuestion = u.ArticleQuestion,
-                ArticleAnswer = u.ArticleAnswer,
-                ArticleContent = u.ArticleContent,
-                ProfilePicture = u.ProfilePicture,
-                AnnotationItem = u.AnnotationItem
+                Formats = u.Formats,
+                Files = u.Files?.Select(f => new FormFileRequest { MorceauxFiles = [f], Extension = System.IO.Path.GetExtension(f.FileName).TrimStart('.') }).ToList()
             };
         }
     }

@@ -1,10 +1,10 @@
 namespace Com.Brimedor.Domains.Models.Request;
 
 /// <summary>
-/// Comment has no setter, so deserializers cannot fill it from JSON.
+/// A committee vote; a rejection carries its comment.
 /// </summary>
 public class VoteRequest
 {
     public bool Aproved { get; set; }
-    public string Comment { get; }
+    public string Comment { get; set; }
 }
