@@ -15,7 +15,8 @@ if ! pg_isready -h 127.0.0.1 -p 5432 -q; then
     su postgres -s /bin/sh -c "$PG_BIN/pg_ctl -D $RUN_DIR/pg/data -o '-h 127.0.0.1 -p 5432 -k $RUN_DIR/pg' -l $RUN_DIR/pg/log -w start >/dev/null"
 fi
 
-mkdir -p "$RUN_DIR/maildir"
+# The Maildir handler makes cur/new/tmp only when the folder itself is missing.
+mkdir -p "$RUN_DIR/maildir/cur" "$RUN_DIR/maildir/new" "$RUN_DIR/maildir/tmp"
 if ! (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null; then
     /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN_DIR/maildir" >"$RUN_DIR/smtp.log" 2>&1 &
 fi

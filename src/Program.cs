@@ -22,6 +22,9 @@ builder.Services.AddDbContext<BrimedorContext>(options =>
     options.UseNpgsql(builder.Configuration.GetConnectionString("Default")));
 
 builder.Services.AddScoped<ICommonService, CommonService>();
+builder.Services.AddScoped<INotificationService, NotificationService>();
+builder.Services.AddScoped<IMailFactoryService, MailFactoryService>();
+builder.Services.AddHostedService<ScheduleService>();
 builder.Services.AddScoped<PublicationDomain>();
 builder.Services.AddSingleton<SocketService>();
 

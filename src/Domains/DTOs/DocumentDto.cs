@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Com.Brimedor.Domains.DTOs;
 
 public record DocumentDto
@@ -30,5 +32,6 @@ public record FileDtoOut
 
 public class UploadRequest
 {
+  [Required]
   public IFormFile File { get; set; }
 }

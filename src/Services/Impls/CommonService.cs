@@ -25,6 +25,8 @@ using Com.Brimedor.Domains.DTOs;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.EntityFrameworkCore.Query;
 using Com.Brimedor.Entities;
+using Com.Brimedor.Infrastructure;
+using Com.Brimedor.Infrastructure.Helpers;
 
 namespace Com.Brimedor.Services.Impls
 {
@@ -45,11 +47,11 @@ namespace Com.Brimedor.Services.Impls
         }
 
         /// <summary>
-        /// Always yields a new, empty FileDto; the document id is not looked up here.
+        /// Null when no document has this id.
         /// </summary>
         public async Task<FileDto> GetDocumentPath(long documentId)
         {
-            return await Task.FromResult(new FileDto());
+            return await _context.Documents.Where(d => d.Id == documentId).Select(d => new FileDto { Name = d.Name, Path = d.Path }).SingleOrDefaultAsync();
         }
 
         public async Task<IEnumerable<string>> GetResources()
@@ -58,11 +60,19 @@ namespace Com.Brimedor.Services.Impls
         }
 
         /// <summary>
-        /// Always yields a new FileDtoOut; nothing from the upload request is read or stored.
+        /// The file is stored under a unique name in Constants.DOCUMENT_FOLDER, kept by its own name.
         /// </summary>
         public async Task<FileDtoOut> UploadFileAsync(UploadRequest request)
         {
-            FileDtoOut file = await Task.FromResult( new FileDtoOut());
+            var folder = Path.Combine(Directory.GetCurrentDirectory(), Constants.DOCUMENT_FOLDER);
+            Directory.CreateDirectory(folder);
+            var uniqueFileName = Guid.NewGuid() + Path.GetExtension(request.File.FileName);
+            await FileManager.Upload(request.File, folder, uniqueFileName);
+
+            var document = new Document { Name = request.File.FileName, Path = Path.Combine(Constants.DOCUMENT_FOLDER, uniqueFileName), CreatedAt = DateTime.UtcNow };
+            await _context.Documents.AddAsync(document);
+            await _context.SaveChangesAsync();
+            FileDtoOut file = new FileDtoOut { Id = document.Id, Name = document.Name, Path = document.Path };
             return file;
         }
     }

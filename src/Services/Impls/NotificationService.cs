@@ -1,17 +1,10 @@
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.Entities;
-using Com.Brimedor.Data;
 using Microsoft.EntityFrameworkCore;
 using Com.Brimedor.Domains.Models;
 using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Domains.Models.Requests.DataTable;
-using Com.Brimedor.Domains.Responses;
-using Com.Brimedor.Domains.Wrapper;
 using Com.Brimedor.Models;
-using Com.Brimedor.Models.DataTable;
-using Com.Brimedor.Models.Pagination;
 using Com.Brimedor.Models.Response;
-using Com.Brimedor.Models.Query;
 using Com.Brimedor.Services.Interfaces;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Caching.Distributed;
@@ -20,43 +13,91 @@ using Microsoft.Extensions.Logging;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.DependencyInjection;
 using System;
+using Com.Brimedor.Domains;
+using Com.Brimedor.Domains.DTOs.Assemblers;
+using Com.Brimedor.Domains.Enums;
+using Com.Brimedor.Entities;
+using Com.Brimedor.Exceptions;
 
 namespace Com.Brimedor.Services.Impls
 {
     public class NotificationService : INotificationService
     {
+        private readonly BrimedorContext _context;
+
+        public NotificationService(BrimedorContext context)
+        {
+            _context = context;
+        }
+
         /// <summary>
-        /// Returns an empty page for every user and request, so paging values are the defaults of
-        /// PaginationResult.
+        /// Pages the notifications the user received, newest first.
         /// </summary>
         public async Task<PaginationResult<NotificationDto>> GetAllAsync(UserIdentity user, ListNotificationRequest request)
         {
-            return await Task.FromResult(new PaginationResult<NotificationDto>());
+            var query = _context.Notifications.AsNoTracking()
+                .Include(n => n.Sender)
+                .Include(n => n.Receiver)
+                .Where(n => n.ReceiverId == user.UserId);
+
+            if (request.Category != null && request.Category.Any())
+            {
+                var categories = request.Category.Select(Enum.Parse<NotificationCategory>).ToList();
+                query = query.Where(n => categories.Contains(n.Category));
+            }
+            if (request.OnlyProjectNotifications == true) query = query.Where(n => n.ArticleId != null);
+            if (request.IsRead != null) query = query.Where(n => (n.ReadAt != null) == request.IsRead);
+
+            var page = await query.OrderByDescending(n => n.CreatedAt).ThenByDescending(n => n.Id)
+                .ToPaginationList(request.Page, request.PageSize);
+            return page.ToNotificationDto();
         }
 
         /// <summary>
-        /// Nothing is persisted; the call completes straight away.
+        /// Stores one notification row from the request.
         /// </summary>
         public async Task Save(CreateNotificationRequest request)
         {
-            await Task.FromResult(true);
+            await _context.Notifications.AddAsync(ToNotification(request));
+            await _context.SaveChangesAsync();
         }
 
         /// <summary>
-        /// The list is not read, so an empty, null or duplicate-filled list all behave the same.
+        /// Stores every notification of the list with one SaveChanges.
         /// </summary>
         public async Task SaveRange(List<CreateNotificationRequest> request)
         {
-            await Task.FromResult(true);
+            await _context.Notifications.AddRangeAsync(request.Select(ToNotification));
+            await _context.SaveChangesAsync();
         }
 
         /// <summary>
-        /// Gives back a new NotificationDto and does not check that the id belongs to the user or
-        /// change any read state.
+        /// Only the receiver may mark a notification read or unread.
         /// </summary>
         public async Task<NotificationDto> ToggleRead(UserIdentity user, long id)
         {
-            return await Task.FromResult(new NotificationDto());
+            var notification = await _context.Notifications
+                .Include(n => n.Sender)
+                .Include(n => n.Receiver)
+                .SingleOrDefaultAsync(n => n.Id == id);
+
+            if (notification == null) throw new NotFoundException("Notification not found");
+            if (notification.ReceiverId != user.UserId) throw new ForbiddenException("Not your notification");
+
+            notification.ReadAt = notification.ReadAt == null ? DateTime.UtcNow : null;
+            await _context.SaveChangesAsync();
+            return notification.ToNotificationDto();
         }
+
+        private static Notification ToNotification(CreateNotificationRequest request) => new Notification
+        {
+            Subject = request.Subject,
+            Content = request.Content,
+            Category = request.Category ?? NotificationCategory.INFORMATION,
+            ArticleId = request.ArticleId,
+            SenderId = request.SenderId,
+            ReceiverId = request.ReceiverId,
+            CreatedAt = DateTime.UtcNow
+        };
     }
 }

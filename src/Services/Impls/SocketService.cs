@@ -20,11 +20,19 @@ namespace Com.Brimedor.Services.Impls
     [AutoWrapIgnore]
     public class SocketHub : Hub<ISocketHub>
     {
+        private readonly SocketService _socketService;
+
+        public SocketHub(SocketService socketService)
+        {
+            _socketService = socketService;
+        }
+
         /// <summary>
-        /// Adds nothing to the base connect handling, so connected users are not recorded here.
+        /// Records the connection with the user id of its token (NameIdentifier), null without one.
         /// </summary>
         public override Task OnConnectedAsync()
         {
+            lock (_socketService.Sockets) _socketService.Sockets[Context.ConnectionId] = Context.UserIdentifier;
             return base.OnConnectedAsync();
         }
 
@@ -33,6 +41,7 @@ namespace Com.Brimedor.Services.Impls
         /// </summary>
         public override Task OnDisconnectedAsync(Exception exception)
         {
+            lock (_socketService.Sockets) _socketService.Sockets.Remove(Context.ConnectionId);
             return base.OnDisconnectedAsync(exception);            
         }
     }

@@ -1,4 +1,3 @@
-using Com.Brimedor.Domains.DateHandler;
 using Com.Brimedor.Domains.DTOs;
 using Com.Brimedor.Domains.DTOs.Assemblers;
 using Com.Brimedor.Domains.Entities;
@@ -6,7 +5,6 @@ using Com.Brimedor.Models.Response;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Com.Brimedor.Domains.Helpers;
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.Enums;
 using System.Data;
@@ -14,7 +12,7 @@ using System.Data;
 namespace Com.Brimedor.Domains.DTOs.Assemblers
 {
     /// <summary>
-    /// Maps notifications for the API. Source and Destination must be loaded; a null user inside is
+    /// Maps notifications for the API. Sender and Receiver must be loaded; a null user inside is
     /// passed on as null.
     /// </summary>
     public static class NotificationAssembler
@@ -29,17 +27,14 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new NotificationDto
             {
                 Id = u.Id,
-                NotificationId = u.NotificationId,
-                Title = u.Title,
-                Content = u.Title,
-                Type = u.Type,
-                Status = u.Status,
-                UpdatedDate = u.UpdatedDate,
-                CreatedDate = u.CreatedDate,
-                Announcement = u.Announcement,
-                Source = u.Source.ToUserLightDto(),
-                Destination = u.Destination.ToUserLightDto(),
-                ExtraArg = u.ExtraArg
+                Subject = u.Subject,
+                Content = u.Content,
+                Category = u.Category.ToString(),
+                ReadAt = u.ReadAt,
+                CreatedAt = u.CreatedAt,
+                ArticleId = u.ArticleId,
+                Sender = u.Sender.ToUserLightDto(),
+                Receiver = u.Receiver.ToUserLightDto()
             };
         }
 
