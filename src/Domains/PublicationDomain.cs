@@ -189,7 +189,9 @@ public partial class PublicationDomain
             SenderId = user.UserId,
             ReceiverId = notification.UserId
         });
-        foreach (var key in _socketService.Sockets.Where(s => s.Value == notification.UserId).Select(s => s.Key).ToList())
+        List<string> keys;
+        lock (_socketService.Sockets) keys = _socketService.Sockets.Where(s => s.Value == notification.UserId).Select(s => s.Key).ToList();
+        foreach (var key in keys)
             await _hubContext.Clients.Client(key).SendAsync(Constants.OnArticleOwnerSignal, content);
     }
 
@@ -205,7 +207,7 @@ public partial class PublicationDomain
             {
                 Name = request.Name,
                 SourceUrl = request.SourceUrl,
-                Path = string.IsNullOrEmpty(request.ContentBase64) ? null : await SaveFile(request.ContentBase64, System.IO.Path.GetExtension(request.Name)),
+                Path = string.IsNullOrEmpty(request.ContentBase64) ? null : await SaveFile(request.ContentBase64, Path.GetExtension(request.Name)),
                 UserId = userId,
                 Type = type,
                 CreatedAt = DateTime.UtcNow
@@ -254,6 +256,6 @@ public partial class PublicationDomain
     {
         var name = $"{Guid.NewGuid()}{extension}";
         await FileManager.Upload(base64, Constants.DOCUMENT_FOLDER + "/", name);
-        return System.IO.Path.Combine(Constants.DOCUMENT_FOLDER, name);
+        return Path.Combine(Constants.DOCUMENT_FOLDER, name);
     }
 }

@@ -68,8 +68,16 @@ namespace Com.Brimedor.Services.Impls
                 ArticleId = articleId,
                 ReceiverId = t.UserId
             }).ToList());
-            foreach (var key in _socketService.Sockets.Where(t => receivers.Any(r => r.UserId == t.Value)).Select(t => t.Key).ToList())
+            foreach (var key in ConnectionsOf(t => receivers.Any(r => r.UserId == t)))
                 await _notificationHubContext.Clients.Client(key).SendAsync(socketEvent, content);
+        }
+
+        /// <summary>
+        /// The open socket connections of the users the predicate picks by id.
+        /// </summary>
+        private List<string> ConnectionsOf(Func<string, bool> isReceiver)
+        {
+            lock (_socketService.Sockets) return _socketService.Sockets.Where(t => isReceiver(t.Value)).Select(t => t.Key).ToList();
         }
     }
 }

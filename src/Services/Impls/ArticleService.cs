@@ -219,7 +219,7 @@ namespace Com.Brimedor.Services.Impls
             await this._context.Contributors.AddAsync(contribution);
             await this._context.SaveChangesAsync();
 
-            var keys = this._socketService.Sockets.Where(t => t.Value == article.OwnerId).Select(t => t.Key).ToList();
+            var keys = this.ConnectionsOf(t => t == article.OwnerId);
             CreateNotificationRequest smsNotify;
 
             smsNotify = new CreateNotificationRequest()
@@ -240,7 +240,7 @@ namespace Com.Brimedor.Services.Impls
                     await this._notificationHubContext.Clients
                     .Client(key)
                     .SendAsync(Constants.OnUserContribute, $"{userCurrent.Firstname} {userCurrent.Lastname}  a participé à votre publication {article.Title}"
-                    + "|" + smsNotify.Id + "|" + timedate);
+                    + "|" + timedate);
                 }
             }
 
@@ -553,7 +553,7 @@ namespace Com.Brimedor.Services.Impls
                 throw new ForbiddenException(DefaultErrors.OPERATION_IS_FORBIDDEN);
 
             string message = "Ce commentaire ne vous appartient plus";
-            var comments = this._socketService.Sockets.Where(t => t.Value == comment.UserId).Select(t => t.Key).ToList();
+            var comments = this.ConnectionsOf(t => t == comment.UserId);
 
             var notifications = $"{comment.User.Firstname} {comment.User.Lastname} a supprimé son commentaire";
             this._context.Signalements.RemoveRange(this._context.Signalements.Where(t => t.CommentId == id));

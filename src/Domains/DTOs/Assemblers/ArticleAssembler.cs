@@ -220,7 +220,7 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new UploadFilesRequest
             {
                 Formats = u.Formats,
-                Files = u.Files?.Select(f => new FormFileRequest { MorceauxFiles = [f], Extension = System.IO.Path.GetExtension(f.FileName).TrimStart('.') }).ToList()
+                Files = u.Files?.Select(f => new FormFileRequest { MorceauxFiles = [f], Extension = Path.GetExtension(f.FileName).TrimStart('.') }).ToList()
             };
         }
     }
