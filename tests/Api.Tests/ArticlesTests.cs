@@ -272,10 +272,12 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
         using var check = app.Db();
         Assert.Equal(new[] { Status.REJECTED, Status.APPROVED, Status.PENDING },
             new[] { rejected, silent, open }.Select(a => check.Articles.Find(a).Status));
-        Assert.Equal(2, check.Notifications.Count(n => n.ReceiverId == owner.UserId && n.Category == NotificationCategory.PROJECT));
+        Assert.Equal(2, check.Notifications.Count(n => n.ReceiverId == owner.UserId && n.ArticleId != open));
         Assert.Equal(2, check.ScheduledMails.Count(m => m.EmailReceivers == owner.Email));
         Assert.True(check.Articles.Find(open).RemindVotingSent);
-        Assert.Equal(1, check.Notifications.Count(n => n.ReceiverId == idle.UserId && n.ArticleId == open));
-        Assert.Equal(0, check.Notifications.Count(n => n.ReceiverId == member.UserId && n.ArticleId == open));
+        Assert.Equal((1, 1, 1), (check.Notifications.Count(n => n.ReceiverId == idle.UserId && n.ArticleId == open),
+            check.Notifications.Count(n => n.ReceiverId == member.UserId && n.ArticleId == open),
+            check.Notifications.Count(n => n.ReceiverId == owner.UserId && n.ArticleId == open)));
+        Assert.True(check.ScheduledMails.Any(m => m.EmailReceivers == idle.Email && m.Subject == "Rappel de votation"));
     }
 }

@@ -137,7 +137,8 @@ namespace Com.Brimedor.Services.Impls
         {
             var article = await this._context.Articles
                 .Include(t => t.Comments)
-                .Include(t => t.Contributors).ThenInclude(t => t.User)
+                .Include(t => t.Contributors)
+                .ThenInclude(t => t.User)
                 .Include(t => t.Owner)
                 .Include(t => t.Theme)
                 .Include(t => t.ArticleDocuments)
@@ -605,6 +606,23 @@ namespace Com.Brimedor.Services.Impls
                         await this.NotifyUsers(committee.Where(t => !article.Votes.Any(v => v.UserId == t.UserId)), "Rappel de votation",
                             data, article.Id, NotificationCategory.PROJECT, Constants.OnVoting, head + data);
 
+                        // SaveNotification article + votants
+
+                        var users = article.Votes.Select(t => t.UserId).Append(article.OwnerId);
+                        foreach (var user in users)
+                        {
+                            var notification = new Domains.Entities.Notification
+                            {
+                                ReceiverId = user,
+                                Subject = "Rappel de votation",
+                                Content = data,
+                                ArticleId = article.Id,
+                                CreatedAt = DateTime.UtcNow,
+                                UpdatedAt = DateTime.UtcNow,
+                                Category = NotificationCategory.PROJECT,
+                            };
+                            await this._context.Notifications.AddAsync(notification);
+                        }
                         article.RemindVotingSent = true;
                         await this._context.SaveChangesAsync();
                     }
