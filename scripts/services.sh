@@ -19,3 +19,6 @@ mkdir -p "$RUN_DIR/maildir"
 if ! (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null; then
     /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN_DIR/maildir" >"$RUN_DIR/smtp.log" 2>&1 &
 fi
+if ! (echo > /dev/tcp/127.0.0.1/5101) 2>/dev/null; then
+    /usr/bin/python3 "$ROOT/stubs/mpc/mpc_stub.py" 5101 >"$RUN_DIR/mpc.log" 2>&1 &
+fi

@@ -22,6 +22,8 @@ builder.Services.AddDbContext<BrimedorContext>(options =>
     options.UseNpgsql(builder.Configuration.GetConnectionString("Default")));
 
 builder.Services.AddScoped<ICommonService, CommonService>();
+builder.Services.AddScoped<IUserService, UserService>();
+builder.Services.AddScoped<IMailingService, MailingService>();
 builder.Services.AddScoped<PublicationDomain>();
 builder.Services.AddSingleton<SocketService>();
 

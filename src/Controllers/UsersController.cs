@@ -3,7 +3,6 @@ using System.Web;
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Domains.Models.Response;
 using Com.Brimedor.Infrastructure.Helpers;
 using com.brimedor.Models;
 using Com.Brimedor.Services.Interfaces;
@@ -13,9 +12,7 @@ using Com.Brimedor.Services.Exceptions;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Com.Brimedor.Domains.Models.Tap;
-using Com.Brimedor.Infrastructure.Hubs;
-using com.brimedor.Infrastructure;
+using Com.Brimedor.Domains.Attributes;
 using Microsoft.AspNetCore.SignalR;
 
 namespace Com.Brimedor.Controllers
@@ -24,6 +21,10 @@ namespace Com.Brimedor.Controllers
     [ApiController]
     public class UsersController : BaseController
     {
+        private readonly ILogger<UsersController> _logger;
+        private readonly IUserService _userService;
+        private readonly AppSettings _appSettings;
+
         public UsersController(ILogger<UsersController> logger, IUserService userService, IOptions<AppSettings> appSettings)
         {
             _logger = logger;
@@ -38,7 +39,7 @@ namespace Com.Brimedor.Controllers
         public async Task<IActionResult> SignIn([FromBody] EncryptedData request)
         {
             _logger.LogInformation("Start logging in. Request: {request}", request);
-            var wallet = await _userService.SignInWithEmail(request.EncryptedPayload);
+            var wallet = await _userService.GetOrCreateUserByAddress(request);
             return Ok(wallet);
         }
 
@@ -50,7 +51,7 @@ namespace Com.Brimedor.Controllers
         public async Task<IActionResult> SignInByLogin([FromBody] LoginRequest request)
         {
             _logger.LogInformation("Start logging in.");
-            var wallet = await _userService.SignInWithUsername(request);
+            var wallet = await _userService.LoginByMailAndPassword(request);
             return Ok(wallet);
         }
 
@@ -62,7 +63,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(UserDto), 200)]
         public async Task<IActionResult> GetCurrentUser()
         {
-            var response = await _userService.GetCurrentUser();
+            var response = await _userService.GetCurrentUser(UserIdentity);
 
             return Ok(response);
         }
@@ -75,7 +76,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(UserDto), 200)]
         public async Task<IActionResult> GetUserByAddress(string id)
         {
-            var wallet = await _userService.GetAddressUser(id);
+            var wallet = await _userService.GetUserByAddress(UserIdentity, id);
             return Ok(wallet);
         }
         
@@ -87,7 +88,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> UpdateProfile([FromBody] UpdateUserRequest request)
         {
-            var wallet = await _userService.UpdateProfile(request);
+            var wallet = await _userService.UpdateUser(UserIdentity, UserId, request);
             return Ok(wallet);
         }
         
@@ -99,7 +100,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> UpdateUser(string id, [FromBody] UpdateUserRequest request)
         {
-            var wallet = await _userService.UpdateUser(id, request);
+            var wallet = await _userService.UpdateUser(UserIdentity, id, request);
             return Ok(wallet);
         }
 
@@ -110,7 +111,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(PaginationResult<UserDto>), 200)]
         public async Task<IActionResult> GetAll([FromQuery] ListUserRequest request)
         {
-            var response = await _userService.GetAllByPagination(request);
+            var response = await _userService.GetAll(request);
             return Ok(response);
         }
         
@@ -122,7 +123,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> DeleteUser(string id)
         {
-            var response = await _userService.DeleteOneUser(id);
+            var response = await _userService.DeleteUser(id);
 
             return Ok(response);
         }
@@ -133,7 +134,7 @@ namespace Com.Brimedor.Controllers
         {
             _logger.LogInformation("SignUp: {mail}", mail);
 
-            var user = await _userService.SignUpWithEmail(mail);
+            var user = await _userService.CreateUserByMail(mail);
             return Ok(user);
         }
 
@@ -141,16 +142,16 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(UserConnected), 200)]
         public async Task<IActionResult> SetPassword([FromBody] SetPasswordRequest request)
         {
-            _logger.LogInformation("SetPassword: {userName}", request?.UserName);
+            _logger.LogInformation("SetPassword");
 
-            var user = await _userService.SetPasswordWithUsername(request);
+            var user = await _userService.SetPassword(request);
             return Ok(user);
         }
         
         [HttpPost("otp-login")]
         public async Task<IActionResult> OtpLogin([FromBody] MpcOtpRequest request)
         {
-            var reply = await _userService.OtpLogin(request);
+            var reply = await _userService.GetOtpByMailAsync(request);
             
             return Ok(reply);
         }
@@ -158,7 +159,7 @@ namespace Com.Brimedor.Controllers
         [HttpPost("check-otp")]
         public async Task<IActionResult> CheckOpt([FromBody] MpcOtpChecking request)
         {
-            var reply = await _userService.CheckOtp(request);
+            var reply = await _userService.CheckOpt(request);
                 
             return Ok(reply);
         }
@@ -167,7 +168,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> UpdateUser(string id, int step)
         {
-            var result = await _userService.UpdateUserOnboardingStep(id, step);
+            var result = await _userService.UpdateUserStep(id, step);
 
             return Ok(result);
         }
@@ -198,7 +199,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> ResetPassword([FromBody] SetPasswordRequest request)
         {
-            if (string.IsNullOrEmpty(request.UserName))
+            if (string.IsNullOrEmpty(request.Token))
                 throw new BusinessException(ErrorCode.REQUEST_INVALID);
             
             var result = await _userService.ResetPassword(request);
@@ -219,7 +220,7 @@ namespace Com.Brimedor.Controllers
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> DeleteMyAccount()
         {
-            var result = await _userService.DeleteMyAccount();
+            var result = await _userService.DeleteMyAccount(UserIdentity);
             
             return Ok(result);
         }
