@@ -5,6 +5,7 @@ using Com.Brimedor.Domains;
 using Com.Brimedor.Entities;
 using Com.Brimedor.Ffmpeg;
 using Com.Brimedor.Models.Response;
+using Com.Brimedor.Repositories;
 using Com.Brimedor.Services.Impls;
 using Com.Brimedor.Services.Interfaces;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -23,6 +24,10 @@ builder.Services.AddDbContext<BrimedorContext>(options =>
 
 builder.Services.AddScoped<ICommonService, CommonService>();
 builder.Services.AddScoped<PublicationDomain>();
+builder.Services.AddScoped<ArticleRepository>();
+builder.Services.AddScoped<AnnotationRepository>();
+builder.Services.AddScoped<AnnotationItemRepository>();
+builder.Services.AddScoped<IAnnotationService, AnnotationService>();
 builder.Services.AddSingleton<SocketService>();
 
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)

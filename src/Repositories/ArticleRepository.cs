@@ -1,6 +1,8 @@
 using Com.Brimedor.Domains;
 using Com.Brimedor.Domains.Entities;
+using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Domains.Models.Request;
+using Com.Brimedor.Entities;
 using Com.Brimedor.Models;
 using Com.Brimedor.Models.Response;
 using Microsoft.EntityFrameworkCore;
@@ -9,47 +11,31 @@ namespace Com.Brimedor.Repositories;
 
 public class ArticleRepository : RepositoryBase<Article>
 {
+    public ArticleRepository(BrimedorContext db) : base(db)
+    {
+    }
+
     public async Task<PaginationResult<Article>> GetAllAsync(UserIdentity user, ListArticleRequest request)
     {
         var query = db.Set<Article>().AsNoTracking()
-            .Include(a => a.Items)
-            .ThenInclude(ai => ai.Users
-            .Where(u => u.Id == user.Id))
             .AsSplitQuery()
             .AsNoTracking();
 
         if (request.Search != null)
         {
-            query = query.Where(a => a.Name!.Contains(request.Search!));
+            query = query.Where(a => a.Title!.Contains(request.Search!));
         }
-        if (request.Category != null) query = query.Where(a => a.Category == request.Category);
+        if (request.ThemeId != null) query = query.Where(a => a.ThemeId == request.ThemeId);
 
-        int itemsCount = await query.CountAsync();
-
-        query = query
-            .GetOrderBy(request.OrderBy, request.Descending)
-            .ApplyPaging(request.Page, request.ItemsByPage);
-
-        var entities = await query.ToListAsync();
-
-        return new PaginationResult<Article>
-        {
-            Items = entities,
-            HasNextPage = itemsCount > ((request.Page + 1) * request.ItemsByPage),
-            TotalCount = itemsCount
-        };
+        return await query.ToPaginationList(request.Page, request.PageSize);
     }
 
     public async Task<Article> GetById(long id)
     {
         var dbArticle = await db.Set<Article>()
             .AsNoTracking()
-            .Include(v => v.UserOwner)
-            .Include(a => a.TitleTag)
-            .Include(a => a.ItemSteps)
-            .ThenInclude(ai => ai.Users)
-            .Include(a => a.Tags)
-            .ThenInclude(t => t.ArticleCategory)
+            .Include(v => v.Owner)
+            .Include(a => a.Theme)
             .Where(a => a.Id == id)
             .SingleOrDefaultAsync();
 
@@ -60,12 +46,9 @@ public class ArticleRepository : RepositoryBase<Article>
     {
         var dbArticle = await db.Set<Article>()
             .AsNoTracking()
-            .Include(v => v.UserOwner)
-            .Include(a => a.TitleTag)
-            .Include(a => a.ItemSteps)
-            .ThenInclude(ai => ai.Vote).ThenInclude(vo => vo!.VoteOptions)
-            .Include(a => a.Tags)
-            .ThenInclude(t => t.ArticleCategory)
+            .Include(v => v.Owner)
+            .Include(a => a.Votes)
+            .Include(a => a.Theme)
             .Where(a => a.Id == id)
             .SingleOrDefaultAsync();
 
@@ -80,12 +63,9 @@ public class ArticleRepository : RepositoryBase<Article>
         return await db.Set<Article>()
                        .AsNoTracking()
                        .Where(c => c.CreatedAt.Date == yesterday.Date)
-                       .Where(c => c.Published)
-                        .Include(v => v.UserOwner)
-                        .Include(a => a.TitleTag)
-                        .Include(a => a.ItemSteps)
-                        .Include(a => a.Tags)
-                        .ThenInclude(t => t.ArticleCategory)
+                       .Where(c => c.Status == Status.PENDING)
+                        .Include(v => v.Owner)
+                        .Include(a => a.Theme)
                        .ToListAsync();
     }
 
@@ -93,15 +73,11 @@ public class ArticleRepository : RepositoryBase<Article>
     {
         return await db.Set<Article>()
                        .AsNoTracking()
-                       .Where(c => c.Campaign == GetCampaign())
-                       .Where(c => c.Published)
-                       .Where(c => c.DateExpired < DateTime.UtcNow.AddDays(+1))
-                       .Where(c => c.DateExpired > DateTime.UtcNow)
-                       .Include(v => v.UserOwner!.Where(u => u.VotingDelayToRemind))
-                       .Include(a => a.TitleTag)
-                       .Include(a => a.ItemSteps)
-                       .Include(a => a.Tags)
-                       .ThenInclude(t => t.ArticleCategory)
+                       .Where(c => c.Status == Status.PENDING)
+                       .Where(c => c.CreatedAt.AddDays(7) < DateTime.UtcNow.AddDays(+1))
+                       .Where(c => c.CreatedAt.AddDays(7) > DateTime.UtcNow)
+                       .Include(v => v.Owner)
+                       .Include(a => a.Theme)
                        .ToListAsync();
     }
 }

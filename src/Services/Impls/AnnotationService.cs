@@ -1,65 +1,52 @@
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.Entities;
-using Com.Brimedor.Domains.Mappers;
+using Com.Brimedor.Domains.DTOs.Assemblers;
+using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Domains.Models.Response;
-using Com.Brimedor.Expressions;
-using Com.Brimedor.Helpers;
-using Com.Brimedor.Managers;
+using Com.Brimedor.Exceptions;
 using Com.Brimedor.Models;
-using Com.Brimedor.Models.Enums;
 using Com.Brimedor.Models.Response;
-using Com.Brimedor.Repository;
-using Com.Brimedor.Resources;
+using Com.Brimedor.Repositories;
 using Com.Brimedor.Services.Interfaces;
-using Microsoft.EntityFrameworkCore;
 
 namespace Com.Brimedor.Services.Impls;
 
 public class AnnotationService : IAnnotationService
 {
+    private readonly ArticleRepository _articleRepository;
+    private readonly AnnotationRepository _annotationRepository;
+    private readonly AnnotationItemRepository _annotationItemRepository;
+
+    public AnnotationService(ArticleRepository articleRepository, AnnotationRepository annotationRepository, AnnotationItemRepository annotationItemRepository)
+    {
+        _articleRepository = articleRepository;
+        _annotationRepository = annotationRepository;
+        _annotationItemRepository = annotationItemRepository;
+    }
+
     public async Task<bool> CreateOrAddItem(UserIdentity user, long articleId, CreateAnnotationRequest request)
     {
-        var articleRepo = Ioc.Resolve<IRepository<Article>>();
+        var articleRepo = _articleRepository;
 
-        var article = await articleRepo.GetById(articleId)
-            .Include(x => x.Localizations)
-            .FirstOrDefaultAsync();
+        if (await articleRepo.GetById(articleId) == null)
+            throw new NotFoundException("L'article est introuvable");
 
-        var annotation = await Get(user, articleId, request.Language.To<LanguageCode>());
+        var annotation = await _annotationRepository.GetByAnnotationId(articleId, request.AnnotationId);
 
         if (annotation == null)
         {
-            var createItemRequest = request.Item;
-
-            if (createItemRequest is { NewLocalization: null })
-            {
-                createItemRequest.NewLocalization = request.ProvideTranslation
-                    ? new NewAnnotationLocalizationRequest()
-                    {
-                        Code = user.Localization.DefaultLanguage.Code,
-                        Text = request.Item.Text,
-                        Slug = request.Item.Text.Slugify(),
-                    }
-                    : null;
-            }
-
-            annotation = new ArticleAnnotation()
+            annotation = new Annotation()
             {
                 ArticleId = articleId,
-                Localizations = new List<ArticleAnnotationLocalization>
-                {
-                    new()
-                    {
-                        Language = (LanguageCode)request.Language,
-                    }
-                }
+                AnnotationId = request.AnnotationId,
+                AnnotationText = request.AnnotationText,
+                CreatedBy = user.UserId,
+                AnnotationItems = new List<AnnotationItem>()
             };
 
-            annotation = await MapAndSetNewValues(user, request, createItemRequest, annotation);
+            annotation = await MapAndSetNewValues(user, request, annotation);
 
-            article.Localizations.First().AnnotationCount++;
-            await articleRepo.Update(article);
+            await _annotationRepository.Create(annotation);
         }
         else
         {
@@ -73,10 +60,9 @@ public class AnnotationService : IAnnotationService
 
     public async Task<bool> Delete(UserIdentity user, long id)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotation>>();
+        var repo = _annotationRepository;
 
-        var annotation = await repo.GetById(id, options: opts => opts.Include(x => x.Localizations))
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
+        var annotation = await repo.GetById(id) ?? throw new NotFoundException("L'annotation est introuvable");
 
 
         await repo.Delete(annotation);
@@ -85,143 +71,55 @@ public class AnnotationService : IAnnotationService
 
     public async Task<PaginationResult<AnnotationDto>> GetAll(UserIdentity user, long articleId, ListAnnotationRequest request)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotation>>();
+        var repo = _annotationRepository;
 
         var annotations = await repo
-            .GetAll(options: opts => opts
-            .Include(x => x.Localizations)
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Texts.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Explanations.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Reactions)
-            .Where(x => x.ArticleId == articleId)
-            .OrderByDescending(x => x.CreateDate))
-            .ToPaginationList(request.Page, request.Size);
+            .GetAllAsync(articleId, request);
 
-        return annotations.Map(AnnotationMapper.MapToAnnotationsDto());
+        return annotations.ToAnnotationDto(user.UserId);
     }
 
 
     public async Task<AnnotationDto> GetBySlug(UserIdentity user, long articleId, string slug)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotation>>();
+        var repo = _annotationRepository;
 
         var annotation = await repo
-            .GetAll(options: opts => opts
-            .Include(x => x.Localizations)
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Texts.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Explanations.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Reactions)
-            .Where(x => x.ArticleId == articleId))
-            .WhereSlugIs(slug)
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
+            .GetBySlug(articleId, slug) ?? throw new NotFoundException("L'annotation est introuvable");
 
-        return annotation.Map(AnnotationMapper.MapToAnnotationDto());
+        return annotation.ToAnnotationDto(user.UserId);
     }
 
     public async Task<AnnotationDto> GetByText(UserIdentity user, long articleId, string text)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotation>>();
+        var repo = _annotationRepository;
 
         var annotation = await repo
-            .GetAll(options: opts => opts
-            .Include(x => x.Localizations)
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Texts.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Explanations.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Reactions)
-            .Where(x => x.ArticleId == articleId))
-            .WhereTextIs(text)
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
+            .GetByText(articleId, text) ?? throw new NotFoundException("L'annotation est introuvable");
 
-        return annotation.Map(AnnotationMapper.MapToAnnotationDto());
+        return annotation.ToAnnotationDto(user.UserId);
     }
 
     public async Task<AnnotationDto> GetById(UserIdentity user, long id)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotation>>();
+        var repo = _annotationRepository;
 
-        var annotation = await repo.GetById(id,
-            options: opts => opts
-            .Include(x => x.Localizations)
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Texts.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Explanations.Where(x => x.Code == user.Localization.DefaultLanguage.Code))
-            .Include(x => x.Items)
-            .ThenInclude(x => x.Reactions))
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
+        var annotation = await repo.GetById(id) ?? throw new NotFoundException("L'annotation est introuvable");
 
-        return annotation.Map(AnnotationMapper.MapToAnnotationDto());
+        return annotation.ToAnnotationDto(user.UserId);
     }
 
 
 
     public async Task<bool> UpdateItem(UserIdentity user, long annotationItemId, UpdateAnnotationItemRequest request)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotationItem>>();
-        var articleLocalizationRepo = Ioc.Resolve<IRepository<ArticleLocalization>>();
-        var annotationItemLocalizationRepo = Ioc.Resolve<IRepository<ArticleAnnotationItemLocalization>>();
+        var repo = _annotationItemRepository;
 
-        var annotationItem = await repo.GetById(annotationItemId,
-            options: opts => opts.Include(x => x.ArticleAnnotation)
-            .Include(x => x.Texts.Where(x => x.Code == (LanguageCode)request.Language))
-            .Include(x => x.Explanations.Where(x => x.Code == (LanguageCode)request.Language)))
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
+        var annotationItem = await repo.GetById(annotationItemId) ?? throw new NotFoundException("L'annotation est introuvable");
 
-        var articleLocalization = await articleLocalizationRepo.GetAll(
-            options: opts => opts.Where(x => x.ArticleId == annotationItem.ArticleAnnotation.ArticleId)
-            .Where(x => x.Code == (LanguageCode)request.Language))
-            .FirstOrDefaultAsync();
-
-        if (!string.IsNullOrEmpty(request.Text))
+        if (!string.IsNullOrEmpty(request.Content))
         {
-            if (annotationItem.Texts.Any())
-                annotationItem.Texts.First().Text = request.Text;
-            else
-            {
-                annotationItem.Texts = new List<ArticleAnnotationItemLocalization>
-                {
-                    new()
-                    {
-                        Code = (LanguageCode)request.Language,
-                        Text = request.Text,
-                        Slug = request.Text.Slugify()
-                    }
-                };
-
-                articleLocalization.AnnotationItemTextsCount++;
-                await articleLocalizationRepo.Update(articleLocalization);
-            }
-
-            await repo.Update(annotationItem);
-        }
-
-        if (request.Explanation != null)
-        {
-            if (annotationItem.Explanations.Any())
-                annotationItem.Explanations.First().Text = request.Explanation.Text;
-            else
-            {
-                annotationItem.Explanations = new List<ArticleAnnotationItemExplanation>
-                {
-                    new()
-                    {
-                        Code = (LanguageCode)request.Language,
-                        Text = request.Explanation.Text,
-                        Url = request.Explanation.Url
-                    }
-                };
-                articleLocalization.AnnotationItemExplanationTextsCount++;
-                await articleLocalizationRepo.Update(articleLocalization);
-            }
+            annotationItem.Content = request.Content;
 
             await repo.Update(annotationItem);
         }
@@ -231,12 +129,12 @@ public class AnnotationService : IAnnotationService
 
     public async Task<bool> UpdateItemStatus(UserIdentity user, long id, UpdateAnnotationItemStatusRequest request)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotationItem>>();
+        var repo = _annotationItemRepository;
 
         var annotationItem = await repo.GetById(id)
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
+            ?? throw new NotFoundException("L'annotation est introuvable");
 
-        annotationItem.Status = request.Status;
+        annotationItem.Status = Enum.Parse<Status>(request.Status);
 
         await repo.Update(annotationItem);
         return true;
@@ -244,22 +142,9 @@ public class AnnotationService : IAnnotationService
 
     public async Task<bool> DeleteItem(UserIdentity user, long id)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotationItem>>();
-        var articleLocalizationRepo = Ioc.Resolve<IRepository<ArticleLocalization>>();
+        var repo = _annotationItemRepository;
 
-        var annotationItem = await repo.GetById(id,
-            options: opts => opts.Include(x => x.ArticleAnnotation))
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
-
-        var localization = await articleLocalizationRepo.GetAll(
-            options: opts => opts.Where(x => x.ArticleId == annotationItem.ArticleAnnotation.ArticleId))
-            .FirstOrDefaultAsync();
-
-        if (localization != null)
-        {
-            localization.AnnotationItemsCount--;
-            await articleLocalizationRepo.Update(localization);
-        }
+        var annotationItem = await repo.GetById(id) ?? throw new NotFoundException("L'annotation est introuvable");
 
         await repo.Delete(annotationItem);
         return true;
@@ -267,83 +152,43 @@ public class AnnotationService : IAnnotationService
 
     public async Task<bool> LikeOrDislikeAnnotationItem(UserIdentity user, long itemId, bool like = true)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotationItem>>();
-        var reactionEventRepo = Ioc.Resolve<IRepository<ReactionEvent>>();
+        var repo = _annotationItemRepository;
 
-        var annotationItem = await repo.GetById(itemId,
-            options: opts => opts.Include(x => x.Reactions
-                    .Where(x => x.Reactor.OwnerKey == user.UserCode)
-                    .Where(x => x.Reason != null && x.Reason == ReactionEventReason.AnnotationLike))
-                        .ThenInclude(x => x.Reactor))
-            .FirstOrDefaultAsync() ?? throw new ArtiklloBadRequestException(Texts.RESOURCE_NOT_FOUND, TextSource.Api);
+        var annotationItem = await repo.GetById(itemId) ?? throw new NotFoundException("L'annotation est introuvable");
 
-        var data = AnnotationManager.CalculateNewReaction(annotationItem.NrOfLikes, annotationItem.NrOfDislikes, annotationItem.Reactions.FirstOrDefault()?.Type, like ? ReactionType.Like : ReactionType.DisLike);
+        var reaction = annotationItem.LikeAnnotationItems.FirstOrDefault(x => x.UserId == user.UserId);
 
-        annotationItem.NrOfLikes = data.newReactions.likes;
-        annotationItem.NrOfDislikes = data.newReactions.dislikes;
-
-        var events = new List<ReactionEvent>();
-        if (data.oldReaction is ReactionType.Like or ReactionType.DisLike && (data.oldReaction == ReactionType.Like && !like || data.oldReaction == ReactionType.DisLike && like))
-        {
-            events.Add(new ReactionEvent()
-            {
-                Reactor = new Reactor()
-                {
-                    Type = ReactorType.Anonymous,
-                    OwnerKey = user.UserCode
-                },
-                ArticleAnnotationItemId = annotationItem.Id,
-                Type = ReactionType.None,
-                Reason = ReactionEventReason.NoneOrUncategorized
-            });
-        }
-
-        if (data.newReaction != ReactionType.None)
-        {
-            events.Add(new ReactionEvent()
-            {
-                Reactor = new Reactor()
-                {
-                    Type = ReactorType.Anonymous,
-                    OwnerKey = user.UserCode
-                },
-                ArticleAnnotationItemId = annotationItem.Id,
-                Type = data.newReaction,
-                Reason = ReactionEventReason.AnnotationLike
-            });
-        }
+        if (reaction == null)
+            annotationItem.LikeAnnotationItems.Add(new LikeAnnotationItem() { UserId = user.UserId, Like = like });
+        else if (reaction.Like == like)
+            annotationItem.LikeAnnotationItems.Remove(reaction);
+        else
+            reaction.Like = like;
 
         await repo.Update(annotationItem);
-        await reactionEventRepo.Create(events);
 
         return true;
     }
 
-    private async Task<ArticleAnnotation> MapAndSetNewValues(UserIdentity user, CreateAnnotationRequest request, CreateAnnotationItemRequest? item, ArticleAnnotation annotation)
+    private async Task<Annotation> MapAndSetNewValues(UserIdentity user, CreateAnnotationRequest request, Annotation annotation)
     {
-        annotation =
-            AnnotationMapper.MapCreateRequestForAnnotationItemToAnnotation(user, request, annotation, item);
+        annotation.AnnotationItems.Add(new AnnotationItem()
+        {
+            Content = request.Content,
+            UserId = user.UserId,
+            Status = Status.PENDING,
+            AnnotationItemDocuments = request.Sources?
+                .Select(s => new Document() { Name = s.Name, SourceUrl = s.SourceUrl, UserId = user.UserId, Type = DocumentType.ANNOTATIONSOURCE })
+                .ToList()
+        });
         return annotation;
     }
 
-    private async Task<ArticleAnnotation> AddItem(UserIdentity user, ArticleAnnotation annotation, CreateAnnotationRequest request)
+    private async Task<Annotation> AddItem(UserIdentity user, Annotation annotation, CreateAnnotationRequest request)
     {
-        var repo = Ioc.Resolve<IRepository<ArticleAnnotation>>();
-        var createItemRequest = request.Item;
+        var repo = _annotationRepository;
 
-        if (createItemRequest is { NewLocalization: null })
-        {
-            createItemRequest.NewLocalization = request.ProvideTranslation
-                ? new NewAnnotationLocalizationRequest()
-                {
-                    Code = user.Localization.DefaultLanguage.Code,
-                    Text = request.Item.Text,
-                    Slug = request.Item.Text.Slugify(),
-                }
-                : null;
-        }
-
-        annotation = await MapAndSetNewValues(user, request, createItemRequest, annotation);
+        annotation = await MapAndSetNewValues(user, request, annotation);
 
         await repo.Update(annotation);
         return annotation;

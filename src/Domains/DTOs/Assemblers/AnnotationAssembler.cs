@@ -1,11 +1,9 @@
-using Com.Brimedor.Domains.DateHandler;
 using Com.Brimedor.Domains.DTOs;
 using Com.Brimedor.Domains.DTOs.Assemblers;
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Models.Response;
 using System.Collections.Generic;
 using System.Linq;
-using Com.Brimedor.Domains.Helpers;
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.Enums;
 using System.Data;
@@ -35,10 +33,9 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             {
                 Id = u.Id,
                 AnnotationId = u.AnnotationId,
-                Text = u.Text,
-                IsHighlighted = u.IsHighlighted,
-                CreatedDate = u.CreatedDate,
-                UpdatedDate = u.UpdatedDate,
+                Text = u.AnnotationText,
+                CreatedAt = u.CreatedAt,
+                UpdatedAt = u.UpdatedAt,
                 Creator = u.Creator?.ToUserLightDto(),
                 AnnotationItems = u.AnnotationItems?.Select(x => x.ToAnnotationItemDto(userId)).ToList()
             };
@@ -55,16 +52,16 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             {
                 Id = u.Id,
                 Content = u.Content,
-                Status = u.Status,
-                CreatedDate = u.CreatedDate,
-                UpdatedDate = u.UpdatedDate,
-                NbLike = u.NbLike,
-                NbDislike = u.NbDislike,
+                Status = u.Status.ToString(),
+                CreatedAt = u.CreatedAt,
+                UpdatedAt = u.UpdatedAt,
+                NbLike = u.LikeAnnotationItems?.Count(l => l.Like) ?? 0,
+                NbDislike = u.LikeAnnotationItems?.Count(l => !l.Like) ?? 0,
 
-                IsLikedOrDisliked = userId == null ? null : u.AnnotationItemInteractions?.Where(l => l.UserId == userId).Select(l => l.IsLike).FirstOrDefault(),
+                IsLikedOrDisliked = userId == null ? null : u.LikeAnnotationItems?.Where(l => l.UserId == userId).Select(l => l.Like).FirstOrDefault(),
 
-                User = u.Creator?.ToUserLightDto(),
-                Sources = u.Documents?.ToDocumentDto().ToList(),
+                User = u.User?.ToUserLightDto(),
+                Sources = u.AnnotationItemDocuments?.ToDocumentDto().ToList(),
                 Signalements = u.Signalements?.ToSignalementDto().ToList() 
             };
         }

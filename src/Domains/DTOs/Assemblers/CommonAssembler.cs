@@ -1,10 +1,7 @@
-using Com.Brimedor.Domains.DateHandler;
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.DTOs;
 using Com.Brimedor.Domains.DTOs.Assemblers;
-using Com.Brimedor.Domains.Dtos.Assemblers;
 using Com.Brimedor.Domains.Entities;
-using Com.Brimedor.Domains.Helpers;
 using Com.Brimedor.Models.Response;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,11 +23,10 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new DocumentDto
             {
                 Id = d.Id,
-                Title = d.Title,
-                Url = d.Url,
-                Origin = d.Origin,
-                Description = d.Description,
-                Statut = d.Statut
+                Name = d.Name,
+                Path = d.Path,
+                SourceUrl = d.SourceUrl,
+                Type = d.Type?.ToString()
             };
         }
 
@@ -47,7 +43,7 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
             return new SignalementDto
             {
                 Id = s.Id,
-                RaisonSignalement = s.RaisonSignalement,
+                RaisonSignalement = s.RaisonSignalement?.ToString(),
                 AutreRaison = s.AutreRaison,
                 Statut = s.Statut.ToString()
             };
