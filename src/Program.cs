@@ -4,11 +4,14 @@ using com.brimedor.Models;
 using Com.Brimedor.Domains;
 using Com.Brimedor.Entities;
 using Com.Brimedor.Ffmpeg;
+using Com.Brimedor.Infrastructure;
 using Com.Brimedor.Models.Response;
 using Com.Brimedor.Services.Impls;
 using Com.Brimedor.Services.Interfaces;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.FileProviders;
 using Microsoft.IdentityModel.Tokens;
 
 AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
@@ -54,7 +57,18 @@ using (var scope = app.Services.CreateScope())
     scope.ServiceProvider.GetRequiredService<BrimedorContext>().Database.EnsureCreated();
 Directory.CreateDirectory("/home/site/tmp");
 FFmpegConfigurator.Configure();
+Directory.CreateDirectory(Constants.DOCUMENT_FOLDER);
 
+// Stored uploads (documents, HLS playlists and segments) open under PublicUrl, unwrapped.
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(Path.GetFullPath(Constants.DOCUMENT_FOLDER)),
+    RequestPath = "/" + Constants.DOCUMENT_FOLDER,
+    ContentTypeProvider = new FileExtensionContentTypeProvider
+    {
+        Mappings = { [".m3u8"] = "application/vnd.apple.mpegurl", [".ts"] = "video/mp2t" }
+    }
+});
 app.UseApiResponseAndExceptionWrapper<WrapperResponse>();
 app.UseAuthentication();
 app.MapControllers();

@@ -135,7 +135,18 @@ public static class FileManager {
         }
     }
 
+    /// <summary>
+    /// Writes the parts one after another, in their order, into uploadsFolder/uniqueFileName,
+    /// replacing any existing file.
+    /// </summary>
     public static async Task Upload(IEnumerable<IFormFile> fileParts, string uploadsFolder, string uniqueFileName) {
+        if (Directory.Exists(uploadsFolder) == false)
+            Directory.CreateDirectory(uploadsFolder);
+        string filePath = Path.Combine(uploadsFolder, uniqueFileName);
+
+        await using var fileStream = new FileStream(filePath, FileMode.Create);
+        foreach (var part in fileParts)
+            await part.CopyToAsync(fileStream);
     }
 
     #endregion
@@ -144,23 +155,18 @@ public static class FileManager {
 
     /// <summary>
     /// Chunk files must be named like "x_3.chunk". The number after the first '_' sets the order,
-    /// and a name without it throws while sorting.
+    /// and a name without it throws while sorting. The chunks are consecutive slices of one file:
+    /// ffmpeg's concat protocol reads their bytes in that order, and the result is written to
+    /// outputPath as mp4.
     /// </summary>
     public static async Task AssembleVideoAsync(string tempDir, string outputPath) {
-        var videoPath = Path.Combine(tempDir, "video.webm");
-
-        var concatFile = Path.Combine(tempDir, "concat.txt");
-
         // The query is lazy, so the directory is listed and sorted again each time allChunks is
         // enumerated.
-        var allChunks = Directory.GetFiles(tempDir, "*.chunk").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Split('_')[1]))
-        .Select(f => $"file '{Path.GetFullPath(f)}'");
-
-        await File.WriteAllLinesAsync(concatFile, allChunks);
+        var allChunks = Directory.GetFiles(tempDir, "*.chunk").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Split('_')[1]));
 
         await FFMpegArguments
-         .FromConcatDemuxerInput(allChunks.Select(x => concatFile))
-         .OutputToFile(videoPath, overwrite: true, options => options
+         .FromConcatProtocolInput(allChunks)
+         .OutputToFile(outputPath, overwrite: true, options => options
              .WithVideoCodec(VideoCodec.LibX264)
              .ForceFormat("mp4")  
              .WithAudioCodec(AudioCodec.Aac))

@@ -8,8 +8,11 @@ namespace Com.Brimedor.Infrastructure.Helpers;
 /// </summary>
 public static class FormatHelpers
 {
+    /// <summary>
+    /// The format must be a Format name: Enum.TryParse alone would also take "7" or "VIDEO,AUDIO".
+    /// </summary>
     public static bool ValidFormatString(this string format, string extension)
-        => Enum.TryParse(format, out Format value) && Utils.IsValidFormatFile(value, new FormFileRequest { Extension = extension ?? "" });
+        => Enum.TryParse(format, out Format value) && value.ToString() == format && Utils.IsValidFormatFile(value, new FormFileRequest { Extension = extension ?? "" });
 
     public static bool ValidImageFormats(this string extension) => Is(extension, "png", "jpg", "jpeg", "gif", "webp");
 
