@@ -29,7 +29,7 @@ public partial class PublicationDomain
             ?? throw new NotFoundException("L'article est introuvable");
         var formats = request.Formats ?? new List<string>();
         var files = request.Files ?? new List<FormFileRequest>();
-        if (!Utils.IsValidFormatsAndFiles(formats, files))
+        if (!Infrastructure.Helpers.Utils.IsValidFormatsAndFiles(formats, files))
             throw new BadRequestException("Les formats ne correspondent pas aux fichiers");
 
         var folder = Path.Combine(Constants.DOCUMENT_FOLDER, id.ToString());
