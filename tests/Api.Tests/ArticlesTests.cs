@@ -54,7 +54,8 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
         Assert.Equal((owner.UserId, "Physique", "PENDING"), ((string)read["owner"]["userId"], (string)read["theme"]["name"], (string)read["status"]));
         Assert.Equal(new[] { "VIDEO", "ARTICLE" }, read["formats"].ToObject<string[]>());
         Assert.Equal(("plan.txt", "http://example.org"), ((string)read["documents"][0]["name"], (string)read["sources"][0]["sourceUrl"]));
-        Assert.True(File.Exists((string)read["documents"][0]["path"]) && File.Exists((string)read["coverImage"]));
+        Assert.Equal("Hello", await app.CreateClient().GetStringAsync("/" + read["documents"][0]["path"]));
+        Assert.True((await app.CreateClient().GetAsync("/" + read["coverImage"])).IsSuccessStatusCode);
 
         var listed = (await client.GetAsync($"/Articles?OwnerId={owner.UserId}&ThemeId={themeId}&Status=PENDING&Search=quark").Wrapped())["data"];
         Assert.Equal(1, (int)listed["totalRowCount"]);
@@ -245,6 +246,38 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
         Assert.Equal(new[] { ReportingStatus.APPROVED, ReportingStatus.REJECTED }, app.Db().Signalements.OrderBy(s => s.Id).Select(s => s.Statut));
         Assert.Equal(2, app.Db().ScheduledMails.Count(m => m.EmailReceivers == author.Email));
         Assert.Equal(5, app.Db().Notifications.Count(n => n.ReceiverId == author.UserId));
+    }
+
+    [Fact]
+    public async Task AnnotationAndUploadRoutesReachTheirServices()
+    {
+        var (_, client) = app.SignedIn();
+        var (_, reader) = app.SignedIn();
+        var anonymous = app.CreateClient();
+        var id = (long)(await Create(client, "Annotated"))["id"];
+        await anonymous.PostJson($"/Articles/{id}/annotation", new { annotationId = "a-1", annotationText = "Quark gluon", content = "first" }).Wrapped();
+        await client.PostJson($"/Articles/{id}/annotation", new { annotationId = "a-1", annotationText = "Quark gluon", content = "second" }).Wrapped();
+
+        var bySlug = (await anonymous.GetAsync($"/Articles/{id}/annotation?slug=quark-gluon").Wrapped())["data"];
+        var byText = (await anonymous.GetAsync($"/Articles/{id}/annotation?text=Quark%20gluon").Wrapped())["data"];
+        var all = (await anonymous.GetAsync($"/Articles/{id}/annotation/all").Wrapped())["data"];
+        var item = (long)bySlug["annotationItems"].Single(i => (string)i["content"] == "first")["id"];
+        await client.PutJson($"/Articles/{id}/annotation/{item}", new { content = "changed" }).Wrapped();
+        await client.PutJson($"/Articles/{id}/annotation/{item}/update-status", new { status = "APPROVED" }).Wrapped();
+        await reader.PostJson($"/Articles/{item}/like-dislike-annotationitem", new { isLike = true }).Wrapped();
+        var byId = (await reader.GetAsync($"/Articles/{id}/annotation/{bySlug["id"]}").Wrapped())["data"]["annotationItems"].Single(i => (long)i["id"] == item);
+
+        Assert.Equal(((long)bySlug["id"], 1), ((long)byText["id"], (int)all["totalRowCount"]));
+        Assert.Equal(("changed", "APPROVED", 1), ((string)byId["content"], (string)byId["status"], (int)byId["nbLike"]));
+        await client.DeleteAsync($"/Articles/{id}/annotation/item/{item}").Wrapped();
+        Assert.Single((await anonymous.GetAsync($"/Articles/{id}/annotation/{bySlug["id"]}").Wrapped())["data"]["annotationItems"]);
+        await client.DeleteAsync($"/Articles/{id}/annotation/{bySlug["id"]}").Wrapped();
+        await anonymous.GetAsync($"/Articles/{id}/annotation/{bySlug["id"]}").Wrapped(404);
+
+        var form = new MultipartFormDataContent { { new StringContent("DOCUMENT"), "Formats" }, { new ByteArrayContent("%PDF-1.4"u8.ToArray()), "Files", "paper.pdf" } };
+        await client.PutAsync($"/Articles/upload/{id}", form).Wrapped();
+        var documents = (await anonymous.GetAsync($"/Articles/{id}").Wrapped())["data"]["documents"];
+        Assert.Equal("%PDF-1.4", await anonymous.GetStringAsync("/" + documents.Single(d => (string)d["name"] == "paper.pdf")["path"]));
     }
 
     [Fact]

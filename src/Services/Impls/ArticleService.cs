@@ -148,11 +148,7 @@ namespace Com.Brimedor.Services.Impls
                 .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("L'article est introuvable");
             var data = article.ToArticleDto();
             data.HasVoted = article.Votes.Any(t => t.UserId == user.UserId);
-            if (!string.IsNullOrEmpty(article.VideoUrl))
-            {
-                data.VideoUrl = Path.Combine(this._options.CurrentValue.PublicUrl, article.VideoUrl);
-            }
-            else if (article.ArticleDocuments.Count(t => FileManager.IsVideo(t.Name ?? "")) > 0)
+            if (string.IsNullOrEmpty(article.VideoUrl) && article.ArticleDocuments.Count(t => FileManager.IsVideo(t.Name ?? "")) > 0)
             {
                 var document = article.ArticleDocuments.First(t => FileManager.IsVideo(t.Name ?? ""));
                 data.VideoUrl = Path.Combine(this._options.CurrentValue.PublicUrl, document.Path ?? "");
