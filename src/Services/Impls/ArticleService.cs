@@ -82,7 +82,8 @@ namespace Com.Brimedor.Services.Impls
                 .Include(t => t.Contributors)
                 .Include(t => t.Notifications)
                 .Include(t => t.Annotations)
-                .Include(t => t.Comments).ThenInclude(t => t.CommentDocuments)
+                .Include(t => t.Comments)
+                .ThenInclude(t => t.CommentDocuments)
                 .FirstOrDefaultAsync(t => t.Id == id)
                 ?? throw new NotFoundException("L'article est introuvable");
 
