@@ -23,3 +23,6 @@ fi
 if ! (echo > /dev/tcp/127.0.0.1/5101) 2>/dev/null; then
     /usr/bin/python3 "$ROOT/stubs/mpc/mpc_stub.py" 5101 >"$RUN_DIR/mpc.log" 2>&1 &
 fi
+if ! (echo > /dev/tcp/127.0.0.1/5102) 2>/dev/null; then
+    /usr/bin/python3 "$ROOT/stubs/stripe/stripe_standin.py" 5102 >"$RUN_DIR/stripe.log" 2>&1 &
+fi

@@ -32,6 +32,7 @@ builder.Services.AddScoped<INotificationService, NotificationService>();
 builder.Services.AddScoped<IMailFactoryService, MailFactoryService>();
 builder.Services.AddHostedService<ScheduleService>();
 builder.Services.AddScoped<PublicationDomain>();
+builder.Services.AddScoped<IArticleService, ArticleService>();
 builder.Services.AddScoped<ArticleRepository>();
 builder.Services.AddScoped<AnnotationRepository>();
 builder.Services.AddScoped<AnnotationItemRepository>();
