@@ -1,20 +1,15 @@
 using Com.Brimedor.Domains.Entities;
-using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Exceptions;
-using Com.Brimedor.Models;
-using Com.Brimedor.Services.Interfaces;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Api.Tests;
 
 public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
 {
-    private IAnnotationService Service() => app.Service<IAnnotationService>();
-
-    private (UserIdentity User, long ArticleId) Article()
+    private (HttpClient Client, long ArticleId) Article()
     {
-        var (user, _) = app.SignedIn();
+        var (user, client) = app.SignedIn();
         using var db = app.Db();
         var article = new Article
         {
@@ -23,48 +18,52 @@ public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
         };
         db.Articles.Add(article);
         db.SaveChanges();
-        return (new UserIdentity { UserId = user.UserId, Role = user.Role }, article.Id);
+        return (client, article.Id);
     }
 
-    private static CreateAnnotationRequest Item(string id, string text, string content) => new()
-    {
-        AnnotationId = id, AnnotationText = text, Content = content,
-        Sources = [new DocumentRequest { Name = "source", SourceUrl = "http://example.org/" + content }]
-    };
+    private static Task<JObject> Add(HttpClient client, long articleId, string id, string text, string content) =>
+        client.PostJson($"/Articles/{articleId}/annotation", new
+        {
+            annotationId = id, annotationText = text, content, sources = new[] { new { name = "source", sourceUrl = "http://example.org/" + content } }
+        }).Wrapped();
+
+    private static async Task<JToken> Read(HttpClient client, string url) => (await client.GetAsync(url).Wrapped())["data"];
 
     [Fact]
     public async Task AnnotationsAreCreatedReadUpdatedLikedAndDeleted()
     {
-        var (user, articleId) = Article();
-        await Service().CreateOrAddItem(user, articleId, Item("a-1", "Été à Paris!", "first"));
-        await Service().CreateOrAddItem(user, articleId, Item("a-1", "Été à Paris!", "second"));
-        await Service().CreateOrAddItem(user, articleId, Item("b-2", "Other words", "third"));
-        await Service().CreateOrAddItem(user, articleId, Item("b-2", "Other words", "fourth"));
+        var (client, articleId) = Article();
+        var url = $"/Articles/{articleId}/annotation";
+        await Add(client, articleId, "a-1", "Été à Paris!", "first");
+        await Add(client, articleId, "a-1", "Été à Paris!", "second");
+        await Add(app.CreateClient(), articleId, "b-2", "Other words", "third");
+        await Add(client, articleId, "b-2", "Other words", "fourth");
 
-        var bySlug = await Service().GetBySlug(user, articleId, "ete-a-paris");
-        var byText = await Service().GetByText(user, articleId, "Other words");
-        var byId = await Service().GetById(user, bySlug.Id);
-        var page = await Service().GetAll(user, articleId, new ListAnnotationRequest { Search = "Other" });
-        var all = await Service().GetAll(user, articleId, new ListAnnotationRequest());
+        var bySlug = await Read(client, $"{url}?slug=ete-a-paris");
+        var byText = await Read(client, $"{url}?text=Other%20words");
+        var page = await Read(client, $"{url}/all?Search=Other&Page=1&PageSize=5");
+        var all = await Read(client, $"{url}/all");
+        var first = bySlug["annotationItems"].Single(i => (string)i["content"] == "first");
 
-        Assert.Equal(["first", "second"], byId.AnnotationItems.Select(i => i.Content).Order());
-        Assert.Equal(["fourth", "third"], byText.AnnotationItems.Select(i => i.Content).Order());
-        Assert.Equal(("PENDING", "source", user.UserId), (byId.AnnotationItems[0].Status, byId.AnnotationItems[0].Sources.Single().Name, byId.Creator.UserId));
-        Assert.Equal((byText.Id, 1, 2), (page.Rows.Single().Id, page.TotalRowCount, all.TotalRowCount));
+        Assert.Equal(["fourth", "third"], byText["annotationItems"].Select(i => (string)i["content"]).Order());
+        Assert.Equal(("PENDING", "source", "http://example.org/first"), ((string)first["status"], (string)first["sources"][0]["name"], (string)first["sources"][0]["sourceUrl"]));
+        Assert.Equal(((long)byText["id"], 1, 2), ((long)page["rows"].Single()["id"], (int)page["totalRowCount"], (int)all["totalRowCount"]));
+        Assert.NotNull(bySlug["creator"]["userId"]);
 
-        var item = byId.AnnotationItems.Single(i => i.Content == "first").Id;
-        await Service().UpdateItem(user, item, new UpdateAnnotationItemRequest { Content = "changed" });
-        await Service().UpdateItemStatus(user, item, new UpdateAnnotationItemStatusRequest { Status = "APPROVED" });
-        await Service().LikeOrDislikeAnnotationItem(user, item, true);
-        var liked = (await Service().GetById(user, byId.Id)).AnnotationItems.Single(i => i.Id == item);
-        await Service().LikeOrDislikeAnnotationItem(user, item, false);
-        var disliked = (await Service().GetById(user, byId.Id)).AnnotationItems.Single(i => i.Id == item);
+        var item = (long)first["id"];
+        await client.PutJson($"{url}/{item}", new { content = "changed" }).Wrapped();
+        await client.PutJson($"{url}/{item}/update-status", new { status = "APPROVED" }).Wrapped();
+        await client.PostJson($"/Articles/{item}/like-dislike-annotationitem", new { isLike = true }).Wrapped();
+        var liked = (await Read(client, $"{url}/{bySlug["id"]}"))["annotationItems"].Single(i => (long)i["id"] == item);
+        await client.PostJson($"/Articles/{item}/like-dislike-annotationitem", new { isLike = false }).Wrapped();
+        var disliked = (await Read(client, $"{url}/{bySlug["id"]}"))["annotationItems"].Single(i => (long)i["id"] == item);
 
-        Assert.Equal(("changed", "APPROVED", 1, 0, true), (liked.Content, liked.Status, liked.NbLike, liked.NbDislike, liked.IsLikedOrDisliked));
-        Assert.Equal((0, 1, false), (disliked.NbLike, disliked.NbDislike, disliked.IsLikedOrDisliked));
+        Assert.Equal(("changed", "APPROVED", 1, 0, true), ((string)liked["content"], (string)liked["status"], (int)liked["nbLike"], (int)liked["nbDislike"], (bool)liked["isLikedOrDisliked"]));
+        Assert.Equal((0, 1, false), ((int)disliked["nbLike"], (int)disliked["nbDislike"], (bool)disliked["isLikedOrDisliked"]));
 
-        await Service().DeleteItem(user, item);
-        await Service().Delete(user, byText.Id);
+        await client.DeleteAsync($"{url}/item/{item}").Wrapped();
+        await client.PostJson($"/Articles/{byText["annotationItems"][0]["id"]}/like-dislike-annotationitem", new { isLike = true }).Wrapped();
+        await client.DeleteAsync($"{url}/{byText["id"]}").Wrapped();
 
         using var db = app.Db();
         Assert.Equal(["second"], db.AnnotationItems.Where(i => i.Annotation.ArticleId == articleId).Select(i => i.Content));
@@ -74,26 +73,32 @@ public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
     [Fact]
     public async Task ASecondLikeRemovesTheFirst()
     {
-        var (user, articleId) = Article();
-        await Service().CreateOrAddItem(user, articleId, Item("c-3", "Liked", "item"));
-        var item = (await Service().GetByText(user, articleId, "Liked")).AnnotationItems.Single().Id;
+        var (client, articleId) = Article();
+        await Add(client, articleId, "c-3", "Liked", "item");
+        var item = (await Read(client, $"/Articles/{articleId}/annotation?text=Liked"))["annotationItems"].Single()["id"];
 
-        await Service().LikeOrDislikeAnnotationItem(user, item, true);
-        await Service().LikeOrDislikeAnnotationItem(user, item, true);
+        await client.PostJson($"/Articles/{item}/like-dislike-annotationitem", new { isLike = true }).Wrapped();
+        await client.PostJson($"/Articles/{item}/like-dislike-annotationitem", new { isLike = true }).Wrapped();
 
-        var read = (await Service().GetByText(user, articleId, "Liked")).AnnotationItems.Single();
-        Assert.Equal((0, 0), (read.NbLike, read.NbDislike));
+        var read = (await Read(client, $"/Articles/{articleId}/annotation?text=Liked"))["annotationItems"].Single();
+        Assert.Equal((0, 0), ((int)read["nbLike"], (int)read["nbDislike"]));
     }
 
     [Fact]
-    public async Task UnknownIdsSlugsAndTextsAreNotFound()
+    public async Task UnknownIdsSlugsTextsAndStatusNamesAreRefusedWrapped()
     {
-        var (user, articleId) = Article();
+        var (client, articleId) = Article();
+        var url = $"/Articles/{articleId}/annotation";
+        await Add(client, articleId, "d-4", "Known", "item");
+        var item = (await Read(client, $"{url}?text=Known"))["annotationItems"].Single()["id"];
 
-        await Assert.ThrowsAsync<NotFoundException>(() => Service().GetBySlug(user, articleId, "nothing-here"));
-        await Assert.ThrowsAsync<NotFoundException>(() => Service().GetByText(user, articleId, "Nothing here"));
-        await Assert.ThrowsAsync<NotFoundException>(() => Service().GetById(user, 999999));
-        await Assert.ThrowsAsync<NotFoundException>(() => Service().DeleteItem(user, 999999));
-        await Assert.ThrowsAsync<NotFoundException>(() => Service().CreateOrAddItem(user, 999999, Item("d", "x", "y")));
+        await client.GetAsync($"{url}?slug=nothing-here").Wrapped(404);
+        await client.GetAsync($"{url}?text=Nothing%20here").Wrapped(404);
+        await client.GetAsync($"{url}/999999").Wrapped(404);
+        await client.PutJson($"{url}/999999", new { content = "x" }).Wrapped(404);
+        await client.DeleteAsync($"{url}/item/999999").Wrapped(404);
+        await client.PostJson("/Articles/999999/like-dislike-annotationitem", new { isLike = true }).Wrapped(404);
+        await client.PostJson("/Articles/999999/annotation", new { annotationId = "e", annotationText = "x", content = "y" }).Wrapped(404);
+        await client.PutJson($"{url}/{item}/update-status", new { status = "NOPE" }).Wrapped(400);
     }
 }
