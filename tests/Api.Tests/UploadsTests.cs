@@ -1,12 +1,6 @@
 using System.Diagnostics;
-using Com.Brimedor.Domains;
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
-using Com.Brimedor.Domains.Models.Request;
-using Com.Brimedor.Exceptions;
-using Com.Brimedor.Models;
-using Microsoft.AspNetCore.Http;
-using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace Api.Tests;
@@ -18,57 +12,53 @@ public class UploadsTests(TestApp app) : IClassFixture<TestApp>
     [Fact]
     public async Task VideoAudioAndDocumentAreStoredAndMediaBecomePlayableHls()
     {
-        var (user, id) = Article();
-        var request = new UploadFilesRequest
-        {
-            Formats = ["VIDEO", "AUDIO", "DOCUMENT"],
-            Files = [Part(Make("clip.mp4")), Part(Make("voice.mp3")), Part(FileOf("paper.pdf", "%PDF-1.4"u8.ToArray()))]
-        };
+        var (client, id) = Article();
+        var form = Form(("Formats", "VIDEO"), ("Formats", "AUDIO"), ("Formats", "DOCUMENT"),
+            ("Files", "clip.mp4", Make("clip.mp4")), ("Files", "voice.mp3", Make("voice.mp3")), ("Files", "paper.pdf", "%PDF-1.4"u8.ToArray()));
 
-        await Domain().UploadFiles(user, id, request);
+        await client.PutAsync($"/Articles/upload/{id}", form).Wrapped();
 
-        var article = app.Db().Articles.Include(a => a.ArticleDocuments).Single(a => a.Id == id);
-        await AssertPlayable(article.VideoUrl);
-        await AssertPlayable(article.AudioUrl);
-        Assert.Equal(["clip.mp4", "voice.mp3", "paper.pdf"], article.ArticleDocuments.OrderBy(d => d.Id).Select(d => d.Name));
-        var pdf = await app.CreateClient().GetByteArrayAsync("/" + article.ArticleDocuments.Single(d => d.Name == "paper.pdf").Path);
-        Assert.Equal("%PDF-1.4"u8.ToArray(), pdf);
+        var article = (await client.GetAsync($"/Articles/{id}").Wrapped())["data"];
+        await AssertPlayable((string)article["videoUrl"]);
+        await AssertPlayable((string)article["audioUrl"]);
+        Assert.Equal(["clip.mp4", "paper.pdf", "voice.mp3"], article["documents"].Select(d => (string)d["name"]).Order());
+        var pdf = await app.CreateClient().GetStringAsync("/" + article["documents"].Single(d => (string)d["name"] == "paper.pdf")["path"]);
+        Assert.Equal("%PDF-1.4", pdf);
     }
 
     [Fact]
     public async Task PartsSentOutOfOrderAreJoinedByTheirNumber()
     {
-        var (user, id) = Article();
-        var bytes = await File.ReadAllBytesAsync(Make("whole.mp4"));
+        var (client, id) = Article();
+        var bytes = Make("whole.mp4");
         var third = bytes.Length / 3;
         var parts = new[] { bytes[..third], bytes[third..(2 * third)], bytes[(2 * third)..] };
 
         foreach (var number in new[] { 10, 8, 9 })
-            await Domain().UploadOnebyOneFiles(user, id, new UploadArticleFilesByPartRequest { Formats = "VIDEO", File = FileOf($"whole_{number}.chunk", parts[number - 8]) });
-        await Domain().ConcatFile(user, id, new ConcatFileRequest { Formats = "VIDEO", Extension = "mp4" });
+            await client.PutAsync($"/Articles/upload_by_part/{id}", Form(("Formats", "VIDEO"), ("File", $"whole_{number}.chunk", parts[number - 8]))).Wrapped();
+        await client.PostAsync($"/Articles/concat_file/{id}", Form(("Formats", "VIDEO"), ("Extension", "mp4"))).Wrapped();
 
-        await AssertPlayable(app.Db().Articles.Single(a => a.Id == id).VideoUrl);
+        await AssertPlayable((string)(await client.GetAsync($"/Articles/{id}").Wrapped())["data"]["videoUrl"]);
     }
 
     [Fact]
     public async Task MismatchedOrMissingUploadsAreRefused()
     {
-        var (user, id) = Article();
-        var pdf = Part(FileOf("paper.pdf", [1]));
+        var (client, id) = Article();
+        var pdf = ("Files", "paper.pdf", new byte[] { 1 });
 
-        await Assert.ThrowsAsync<BadRequestException>(() => Domain().UploadFiles(user, id, new UploadFilesRequest { Formats = ["VIDEO"], Files = [pdf] }));
-        await Assert.ThrowsAsync<BadRequestException>(() => Domain().UploadFiles(user, id, new UploadFilesRequest { Formats = ["DOCUMENT", "DOCUMENT"], Files = [pdf] }));
-        await Assert.ThrowsAsync<BadRequestException>(() => Domain().UploadOnebyOneFiles(user, id, new UploadArticleFilesByPartRequest { Formats = "VIDEO", File = FileOf("clip.chunk", [1]) }));
-        await Assert.ThrowsAsync<BadRequestException>(() => Domain().ConcatFile(user, id, new ConcatFileRequest { Formats = "VIDEO", Extension = "mp4" }));
-        await Assert.ThrowsAsync<NotFoundException>(() => Domain().UploadFiles(user, -1, new UploadFilesRequest { Formats = ["DOCUMENT"], Files = [pdf] }));
+        await client.PutAsync($"/Articles/upload/{id}", Form(("Formats", "VIDEO"), pdf)).Wrapped(400);
+        await client.PutAsync($"/Articles/upload/{id}", Form(("Formats", "DOCUMENT"), ("Formats", "DOCUMENT"), pdf)).Wrapped(400);
+        await client.PutAsync($"/Articles/upload_by_part/{id}", Form(("Formats", "VIDEO"), ("File", "clip.chunk", new byte[] { 1 }))).Wrapped(400);
+        await client.PostAsync($"/Articles/concat_file/{id}", Form(("Formats", "VIDEO"), ("Extension", "mp4"))).Wrapped(400);
+        await client.PostAsync($"/Articles/concat_file/{id}", Form(("Formats", "PHOTOS"), ("Extension", "png"))).Wrapped(400);
+        await client.PutAsync("/Articles/upload/0", Form(("Formats", "DOCUMENT"), pdf)).Wrapped(404);
         Assert.Empty(app.Db().Documents.Where(d => d.ArticleId == id));
     }
 
-    private PublicationDomain Domain() => app.Service<PublicationDomain>();
-
-    private (UserIdentity User, long Id) Article()
+    private (HttpClient Client, long Id) Article()
     {
-        var (user, _) = app.SignedIn();
+        var (user, client) = app.SignedIn();
         using var db = app.Db();
         var article = new Article
         {
@@ -78,7 +68,7 @@ public class UploadsTests(TestApp app) : IClassFixture<TestApp>
         db.Articles.Add(article);
         db.SaveChanges();
         if (Directory.Exists($"Stream_{article.Id}")) Directory.Delete($"Stream_{article.Id}", true);
-        return (new UserIdentity { UserId = user.UserId, Role = user.Role }, article.Id);
+        return (client, article.Id);
     }
 
     private async Task AssertPlayable(string url)
@@ -95,18 +85,21 @@ public class UploadsTests(TestApp app) : IClassFixture<TestApp>
     /// <summary>
     /// A one-second clip (video with sound for .mp4, sound alone otherwise) made by ffmpeg.
     /// </summary>
-    private static string Make(string name)
+    private static byte[] Make(string name)
     {
         var path = Path.Combine(Media, name);
         var video = name.EndsWith(".mp4") ? "-f lavfi -i testsrc=duration=1:size=64x48:rate=10 " : "";
         using var ffmpeg = Process.Start("ffmpeg", $"-v error -y {video}-f lavfi -i sine=duration=1 -shortest {path}");
         ffmpeg.WaitForExit();
-        return path;
+        return File.ReadAllBytes(path);
     }
 
-    private static FormFileRequest Part(string path) => Part(FileOf(Path.GetFileName(path), File.ReadAllBytes(path)));
-
-    private static FormFileRequest Part(IFormFile file) => new() { MorceauxFiles = [file], Extension = Path.GetExtension(file.FileName).TrimStart('.') };
-
-    private static IFormFile FileOf(string name, byte[] bytes) => new FormFile(new MemoryStream(bytes), 0, bytes.Length, "File", name);
+    private static MultipartFormDataContent Form(params object[] fields)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var field in fields)
+            if (field is (string key, string value)) form.Add(new StringContent(value), key);
+            else if (field is (string name, string fileName, byte[] bytes)) form.Add(new ByteArrayContent(bytes), name, fileName);
+        return form;
+    }
 }
