@@ -158,6 +158,8 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
 
         await alice.PostJson($"/Articles/{id}/contribute", Offer("Alice")).Wrapped();
         Assert.Contains("\"target\":\"OnUserContribute\"", await Receive(socket));
+        await alice.PostJson($"/Articles/{id}/comment", new { comment = "Nice" }).Wrapped();
+        Assert.Contains("\"target\":\"OnNewComment\"", await Receive(socket));
         await bob.PostJson($"/Articles/{id}/contribute", Offer("Bob")).Wrapped();
         await alice.PostJson($"/Articles/{id}/contribute", Offer("Alice")).Wrapped(400);
         Assert.Equal(2, app.Db().Notifications.Count(n => n.ReceiverId == owner.UserId && n.Category == NotificationCategory.CONTRIBUTION_REQUEST));

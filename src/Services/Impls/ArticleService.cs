@@ -47,6 +47,9 @@ namespace Com.Brimedor.Services.Impls
             await this._context.Comments.AddAsync(comment);
 
             await this._context.SaveChangesAsync();
+            foreach (var key in ConnectionsOf(t => t == article.OwnerId))
+                await this._notificationHubContext.Clients.Client(key)
+                    .SendAsync(Constants.OnNewComment, $"{userSystem.Firstname} {userSystem.Lastname} a commenté votre article {article.Title}");
 
             return true;
         }
