@@ -1,6 +1,4 @@
 using System.Net.Http.Headers;
-using System.Net.WebSockets;
-using System.Text;
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Services.Impls;
@@ -150,16 +148,14 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
             documents = new[] { new { name = "cv.txt", contentBase64 = "SGVsbG8=" } }
         };
 
-        var socket = await app.Server.CreateWebSocketClient().ConnectAsync(new Uri(app.Server.BaseAddress, $"socket?access_token={app.Token(owner)}"), default);
-        await socket.SendAsync(Encoding.UTF8.GetBytes("{\"protocol\":\"json\",\"version\":1}\u001e"), WebSocketMessageType.Text, true, default);
-        await Receive(socket);
+        var socket = await app.Socket(owner);
         var sockets = app.Services.GetRequiredService<SocketService>().Sockets;
         await NotificationsTests.Until(() => sockets.ContainsValue(owner.UserId) ? "connected" : null);
 
         await alice.PostJson($"/Articles/{id}/contribute", Offer("Alice")).Wrapped();
-        Assert.Contains("\"target\":\"OnUserContribute\"", await Receive(socket));
+        Assert.Contains("\"target\":\"OnUserContribute\"", await TestApp.Receive(socket));
         await alice.PostJson($"/Articles/{id}/comment", new { comment = "Nice" }).Wrapped();
-        Assert.Contains("\"target\":\"OnNewComment\"", await Receive(socket));
+        Assert.Contains("\"target\":\"OnNewComment\"", await TestApp.Receive(socket));
         await bob.PostJson($"/Articles/{id}/contribute", Offer("Bob")).Wrapped();
         await alice.PostJson($"/Articles/{id}/contribute", Offer("Alice")).Wrapped(400);
         Assert.Equal(2, app.Db().Notifications.Count(n => n.ReceiverId == owner.UserId && n.Category == NotificationCategory.CONTRIBUTION_REQUEST));
@@ -174,13 +170,6 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
         await ownerClient.PutJson($"/contribution/{ids[1]}/update-status", new { status = "REJECTED" }).Wrapped();
         await ownerClient.PutJson($"/contribution/{ids[0]}/update-status", new { status = "REJECTED" }).Wrapped(400);
         Assert.Equal(new[] { Status.APPROVED, Status.REJECTED }, app.Db().Contributors.Where(c => c.ArticleId == id).OrderBy(c => c.Id).Select(c => c.Status));
-    }
-
-    private static async Task<string> Receive(WebSocket socket)
-    {
-        var buffer = new byte[4096];
-        var result = await socket.ReceiveAsync(buffer, new CancellationTokenSource(5000).Token);
-        return Encoding.UTF8.GetString(buffer, 0, result.Count);
     }
 
     [Fact]

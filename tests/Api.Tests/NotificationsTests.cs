@@ -95,13 +95,11 @@ public class NotificationsTests(TestApp app) : IClassFixture<TestApp>
     {
         var (me, _) = app.SignedIn();
         var sockets = app.Services.GetRequiredService<SocketService>().Sockets;
-        var ws = await app.Server.CreateWebSocketClient().ConnectAsync(new Uri(app.Server.BaseAddress, $"socket?access_token={app.Token(me)}"), default);
-        await ws.SendAsync(Encoding.UTF8.GetBytes("{\"protocol\":\"json\",\"version\":1}\u001e"), WebSocketMessageType.Text, true, default);
-        Assert.Equal("{}\u001e", await Receive(ws));
+        var ws = await app.Socket(me);
 
         var connection = await Until(() => sockets.FirstOrDefault(s => s.Value == me.UserId).Key);
         await app.Services.GetRequiredService<IHubContext<SocketHub>>().Clients.Clients([connection]).SendAsync(Constants.OnNewComment, "payload");
-        var pushed = await Receive(ws);
+        var pushed = await TestApp.Receive(ws);
         await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, null, default);
 
         Assert.Contains("\"target\":\"OnNewComment\",\"arguments\":[\"payload\"]", pushed);
@@ -119,13 +117,6 @@ public class NotificationsTests(TestApp app) : IClassFixture<TestApp>
         for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(50))
             if (value() is { } found) return found;
         throw new TimeoutException();
-    }
-
-    private static async Task<string> Receive(WebSocket ws)
-    {
-        var buffer = new byte[4096];
-        var result = await ws.ReceiveAsync(buffer, new CancellationTokenSource(5000).Token);
-        return Encoding.UTF8.GetString(buffer, 0, result.Count);
     }
 }
 

@@ -1,4 +1,5 @@
 using System.Net.Http.Headers;
+using System.Net.WebSockets;
 using System.Security.Claims;
 using System.Text;
 using com.brimedor.Models;
@@ -67,6 +68,24 @@ public class TestApp : WebApplicationFactory<Program>
             Expires = DateTime.UtcNow.AddHours(1),
             SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(secret)), SecurityAlgorithms.HmacSha256)
         });
+    }
+
+    /// <summary>
+    /// A SignalR socket signed in as the user, past its handshake.
+    /// </summary>
+    public async Task<WebSocket> Socket(User user)
+    {
+        var socket = await Server.CreateWebSocketClient().ConnectAsync(new Uri(Server.BaseAddress, $"socket?access_token={Token(user)}"), default);
+        await socket.SendAsync(Encoding.UTF8.GetBytes("{\"protocol\":\"json\",\"version\":1}\u001e"), WebSocketMessageType.Text, true, default);
+        await Receive(socket);
+        return socket;
+    }
+
+    public static async Task<string> Receive(WebSocket socket)
+    {
+        var buffer = new byte[4096];
+        var result = await socket.ReceiveAsync(buffer, new CancellationTokenSource(5000).Token);
+        return Encoding.UTF8.GetString(buffer, 0, result.Count);
     }
 
     public HttpClient ClientWith(string token)
