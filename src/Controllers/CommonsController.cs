@@ -23,13 +23,15 @@ public class CommonsController : BaseController
     }
 
     /// <summary>
-    /// Sends back the stored file of a document.
+    /// Sends back the stored file of a document, or redirects to the address of one recorded by URL.
     /// </summary>
     [Authorize]
     [HttpGet("document/{id}")]
     public async Task<IActionResult> GetDocument(long id)
     {
         var file = await _commonService.GetDocumentPath(id) ?? throw new NotFoundException("Document not found");
+        if (file.Path == null)
+            return Redirect(file.SourceUrl ?? throw new NotFoundException("Document not found"));
         return PhysicalFile(Path.GetFullPath(file.Path), "application/octet-stream", file.Name);
     }
 

@@ -56,14 +56,16 @@ public partial class PublicationDomain
     }
 
     /// <summary>
-    /// Writes the request onto the article: its live fields, the draft cover, and the documents and
-    /// sources it adds (those without an Id).
+    /// Writes the request onto the article: its live fields, the status when given, the draft cover,
+    /// and the documents and sources it adds (those without an Id).
     /// </summary>
     public async Task UpdateAnnotation(UserIdentity user, long id, UpdateArticleRequest request)
     {
         var article = await _context.Articles.FirstOrDefaultAsync(a => a.Id == id)
             ?? throw new NotFoundException(DefaultErrors.ARTICLE_NOT_FOUND);
         await SetArticle(article, request, user.UserId);
+        if (!string.IsNullOrEmpty(request.Status))
+            article.Status = Enum.Parse<Status>(request.Status);
         if (!string.IsNullOrEmpty(request.CoverBase64Draft))
             article.CoverImageDraft = await SaveCover(request.CoverBase64Draft);
         article.UpdatedAt = DateTime.UtcNow;
@@ -89,6 +91,12 @@ public partial class PublicationDomain
             query = query.Where(a => a.OwnerId == request.OwnerId);
         if (request.ThemeId != null)
             query = query.Where(a => a.ThemeId == request.ThemeId);
+        // Resources are stored comma-joined (Article's mapping), so they are matched in SQL.
+        if (request.Resources?.Count > 0)
+        {
+            var ids = _context.Articles.FromSql($"SELECT * FROM \"Articles\" WHERE string_to_array(\"Resources\", ',') && {request.Resources.ToArray()}").Select(a => a.Id);
+            query = query.Where(a => ids.Contains(a.Id));
+        }
 
         var page = await query.OrderByDescending(a => a.CreatedAt).ToPaginationList(request.Page, request.PageSize);
         return page.ToArticleLightDto(new UserIdentity { UserId = userId });

@@ -21,10 +21,15 @@ public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
         return (client, article.Id);
     }
 
+    private static readonly byte[] Note = [0, 255, 1, 128];
+
     private static Task<JObject> Add(HttpClient client, long articleId, string id, string text, string content) =>
         client.PostJson($"/Articles/{articleId}/annotation", new
         {
-            annotationId = id, annotationText = text, content, sources = new[] { new { name = "source", sourceUrl = "http://example.org/" + content } }
+            annotationId = id, annotationText = text, content, sources = new object[]
+            {
+                new { name = "source", sourceUrl = "http://example.org/" + content }, new { name = "note.bin", contentBase64 = Convert.ToBase64String(Note) }
+            }
         }).Wrapped();
 
     private static async Task<JToken> Read(HttpClient client, string url) => (await client.GetAsync(url).Wrapped())["data"];
@@ -46,7 +51,9 @@ public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
         var first = bySlug["annotationItems"].Single(i => (string)i["content"] == "first");
 
         Assert.Equal(["fourth", "third"], byText["annotationItems"].Select(i => (string)i["content"]).Order());
-        Assert.Equal(("PENDING", "source", "http://example.org/first"), ((string)first["status"], (string)first["sources"][0]["name"], (string)first["sources"][0]["sourceUrl"]));
+        var sources = first["sources"].ToDictionary(s => (string)s["name"]);
+        Assert.Equal(("PENDING", "http://example.org/first", null), ((string)first["status"], (string)sources["source"]["sourceUrl"], (bool?)first["isLikedOrDisliked"]));
+        Assert.Equal(Note, await client.GetByteArrayAsync("/" + sources["note.bin"]["path"]));
         Assert.Equal(((long)byText["id"], 1, 2), ((long)page["rows"].Single()["id"], (int)page["totalRowCount"], (int)all["totalRowCount"]));
         Assert.NotNull(bySlug["creator"]["userId"]);
 

@@ -61,8 +61,11 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
 
         await client.PutJson($"/Articles/{second["id"]}", new
         {
-            title = "Leptons 2", description = "New", proposalId = "p1", descriptionProposition = "why", formats = new[] { "PODCAST" }
+            title = "Leptons 2", description = "New", proposalId = "p1", descriptionProposition = "why", formats = new[] { "PODCAST" }, status = "APPROVED"
         }).Wrapped();
+        Assert.Equal("APPROVED", (string)(await client.GetAsync($"/Articles/{second["id"]}").Wrapped())["data"]["status"]);
+        var byResource = (await client.GetAsync($"/Articles?OwnerId={owner.UserId}&Resources=Lab&Resources=Camera&PageSize=1").Wrapped())["data"];
+        Assert.Equal((1, 1, "Quarks"), ((int)byResource["totalRowCount"], (int)byResource["pageCount"], (string)byResource["rows"][0]["title"]));
         await client.PutJson($"/Articles/{second["id"]}/update-status", new { status = "PUBLISHED" }).Wrapped();
         var updated = (await client.GetAsync($"/Articles/{second["id"]}").Wrapped())["data"];
         Assert.Equal(("Leptons 2", "PUBLISHED", "PODCAST"), ((string)updated["title"], (string)updated["status"], (string)updated["formats"][0]));

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
+using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Com.Brimedor.Domains.Models.Request;
 using Com.Brimedor.Entities;
@@ -56,9 +57,18 @@ public class NotificationsTests(TestApp app) : IClassFixture<TestApp>
     }
 
     [Fact]
-    public async Task ADocumentIsUploadedAndFetchedBackAndAFormWithoutFileRefused()
+    public async Task ADocumentIsUploadedAndFetchedBackAURLOneRedirectsAndAFormWithoutFileRefused()
     {
-        var (_, client) = app.SignedIn();
+        var (user, client) = app.SignedIn();
+        var byUrl = new Document { Name = "ref", SourceUrl = "http://example.org/ref", UserId = user.UserId };
+        var neither = new Document { Name = "none", UserId = user.UserId };
+        using (var db = app.Db())
+        {
+            db.Documents.AddRange(byUrl, neither);
+            db.SaveChanges();
+        }
+        var unfollowed = app.CreateClient(new() { AllowAutoRedirect = false });
+        unfollowed.DefaultRequestHeaders.Authorization = client.DefaultRequestHeaders.Authorization;
         var bytes = Encoding.UTF8.GetBytes("%PDF-1.4 a document");
         var form = new MultipartFormDataContent { { new ByteArrayContent(bytes), "File", "report.pdf" } };
 
@@ -69,6 +79,9 @@ public class NotificationsTests(TestApp app) : IClassFixture<TestApp>
         Assert.StartsWith(Constants.DOCUMENT_FOLDER + "/", (string)uploaded["path"]);
         Assert.Equal(bytes, await fetched.Content.ReadAsByteArrayAsync());
         await client.GetAsync($"/Commons/document/{(long)uploaded["id"] + 1000}").Wrapped(404);
+        var redirect = await unfollowed.GetAsync($"/Commons/document/{byUrl.Id}");
+        Assert.Equal((HttpStatusCode.Redirect, "http://example.org/ref"), (redirect.StatusCode, redirect.Headers.Location?.ToString()));
+        await client.GetAsync($"/Commons/document/{neither.Id}").Wrapped(404);
         await client.PostAsync("/Commons/document", new MultipartFormDataContent { { new StringContent("x"), "Name" } }).Wrapped(400);
     }
 

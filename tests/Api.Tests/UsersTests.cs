@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using System.Text;
 using com.brimedor.Models;
+using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
@@ -178,17 +179,24 @@ public class UsersTests(TestApp app) : IClassFixture<TestApp>
         using (var db = app.Db())
         {
             db.Users.First(u => u.Lastname == $"Name{tag}" && u.Role == Role.USER).DeletedAt = DateTime.UtcNow;
+            db.Articles.Add(new Article
+            {
+                Title = "T", Description = "D", ProposalId = "p", DescriptionProposition = "d", Formats = [], Resources = [], CreatedAt = DateTime.UtcNow,
+                OwnerId = db.Users.Single(u => u.Lastname == $"Name{tag}" && u.Role == Role.MODERATOR).UserId
+            });
             db.SaveChanges();
         }
 
         var page = await client.GetAsync($"/Users?search=name{tag}&pageSize=1&page=2").Wrapped();
         var moderators = await client.GetAsync($"/Users?search={tag}&role=MODERATOR").Wrapped();
+        var owners = await client.GetAsync($"/Users?search={tag}&porteurProjetOnly=true").Wrapped();
         var countBefore = (int)(await client.GetAsync("/Users/count?role=MODERATOR").Wrapped())["data"]!;
         app.SignedIn(Role.MODERATOR);
         var countAfter = (int)(await client.GetAsync("/Users/count?role=MODERATOR").Wrapped())["data"]!;
 
         Assert.Equal((3, 3, 1, 2), ((int)page["data"]!["totalRowCount"], (int)page["data"]!["pageCount"], (int)page["data"]!["rowCount"], (int)page["data"]!["currentPage"]));
         Assert.Equal("MODERATOR", (string)moderators["data"]!["rows"]!.Single()["role"]);
+        Assert.Equal("MODERATOR", (string)owners["data"]!["rows"]!.Single()["role"]);
         Assert.Equal(countBefore + 1, countAfter);
     }
 

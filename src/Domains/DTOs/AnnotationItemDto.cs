@@ -11,7 +11,7 @@ namespace Com.Brimedor.Domains.Dtos
         public int NbDislike { get; init; }
         /// <summary>
         /// Settable after creation, unlike most properties; null means no user context, false can
-        /// also mean no interaction.
+        /// only mean a dislike; null also means no interaction.
         /// </summary>
         public bool? IsLikedOrDisliked { get; set; }
 

@@ -12,12 +12,13 @@ public record DocumentDto
 }
 
 /// <summary>
-/// A stored document's file, to send back.
+/// A stored document's file, to send back, or the address of a document recorded by URL only.
 /// </summary>
 public record FileDto
 {
   public string Name { get; init; }
   public string Path { get; init; }
+  public string SourceUrl { get; init; }
 }
 
 /// <summary>

@@ -1,3 +1,4 @@
+using Com.Brimedor.Domains;
 using Com.Brimedor.Domains.Dtos;
 using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.DTOs.Assemblers;
@@ -16,12 +17,15 @@ public class AnnotationService : IAnnotationService
     private readonly ArticleRepository _articleRepository;
     private readonly AnnotationRepository _annotationRepository;
     private readonly AnnotationItemRepository _annotationItemRepository;
+    private readonly PublicationDomain _publicationDomain;
 
-    public AnnotationService(ArticleRepository articleRepository, AnnotationRepository annotationRepository, AnnotationItemRepository annotationItemRepository)
+    public AnnotationService(ArticleRepository articleRepository, AnnotationRepository annotationRepository, AnnotationItemRepository annotationItemRepository,
+        PublicationDomain publicationDomain)
     {
         _articleRepository = articleRepository;
         _annotationRepository = annotationRepository;
         _annotationItemRepository = annotationItemRepository;
+        _publicationDomain = publicationDomain;
     }
 
     public async Task<bool> CreateOrAddItem(UserIdentity user, long articleId, CreateAnnotationRequest request)
@@ -177,9 +181,7 @@ public class AnnotationService : IAnnotationService
             Content = request.Content,
             UserId = user.UserId,
             Status = Status.PENDING,
-            AnnotationItemDocuments = request.Sources?
-                .Select(s => new Document() { Name = s.Name, SourceUrl = s.SourceUrl, UserId = user.UserId, Type = DocumentType.ANNOTATIONSOURCE })
-                .ToList()
+            AnnotationItemDocuments = await _publicationDomain.ToDocuments(request.Sources, user.UserId, DocumentType.ANNOTATIONSOURCE)
         });
         return annotation;
     }

@@ -51,7 +51,7 @@ namespace Com.Brimedor.Services.Impls
         /// </summary>
         public async Task<FileDto> GetDocumentPath(long documentId)
         {
-            return await _context.Documents.Where(d => d.Id == documentId).Select(d => new FileDto { Name = d.Name, Path = d.Path }).SingleOrDefaultAsync();
+            return await _context.Documents.Where(d => d.Id == documentId).Select(d => new FileDto { Name = d.Name, Path = d.Path, SourceUrl = d.SourceUrl }).SingleOrDefaultAsync();
         }
 
         public async Task<IEnumerable<string>> GetResources()

@@ -72,6 +72,8 @@ public partial class UserService : IUserService
              .Where(u => u.DeletedAt == null);
 
         query = query.FilterByRole(request.Role);
+        if (request.PorteurProjetOnly)
+            query = query.Where(u => u.Articles.Any());
         if (!string.IsNullOrEmpty(request.Search))
             query = query.Where(u => EF.Functions.ILike(u.Firstname, $"%{request.Search}%") || EF.Functions.ILike(u.Lastname, $"%{request.Search}%") || EF.Functions.ILike(u.Email, $"%{request.Search}%"));
         int itemsCount = await query.CountAsync();

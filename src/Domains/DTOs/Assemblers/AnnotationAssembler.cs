@@ -58,7 +58,7 @@ namespace Com.Brimedor.Domains.DTOs.Assemblers
                 NbLike = u.LikeAnnotationItems?.Count(l => l.Like) ?? 0,
                 NbDislike = u.LikeAnnotationItems?.Count(l => !l.Like) ?? 0,
 
-                IsLikedOrDisliked = userId == null ? null : u.LikeAnnotationItems?.Where(l => l.UserId == userId).Select(l => l.Like).FirstOrDefault(),
+                IsLikedOrDisliked = userId == null ? null : u.LikeAnnotationItems?.Where(l => l.UserId == userId).Select(l => (bool?)l.Like).FirstOrDefault(),
 
                 User = u.User?.ToUserLightDto(),
                 Sources = u.AnnotationItemDocuments?.ToDocumentDto().ToList(),
