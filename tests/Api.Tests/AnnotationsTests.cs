@@ -1,4 +1,3 @@
-using Com.Brimedor.Domains.Entities;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -7,20 +6,6 @@ namespace Api.Tests;
 
 public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
 {
-    private (HttpClient Client, long ArticleId) Article()
-    {
-        var (user, client) = app.SignedIn();
-        using var db = app.Db();
-        var article = new Article
-        {
-            Title = "Title", Description = "Text", ProposalId = "p", DescriptionProposition = "d", OwnerId = user.UserId,
-            Formats = [], Resources = [], CreatedAt = DateTime.UtcNow
-        };
-        db.Articles.Add(article);
-        db.SaveChanges();
-        return (client, article.Id);
-    }
-
     private static readonly byte[] Note = [0, 255, 1, 128];
 
     private static Task<JObject> Add(HttpClient client, long articleId, string id, string text, string content) =>
@@ -37,7 +22,7 @@ public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
     [Fact]
     public async Task AnnotationsAreCreatedReadUpdatedLikedAndDeleted()
     {
-        var (client, articleId) = Article();
+        var (client, articleId) = app.SignedInWithArticle();
         var url = $"/Articles/{articleId}/annotation";
         await Add(client, articleId, "a-1", "Été à Paris!", "first");
         await Add(client, articleId, "a-1", "Été à Paris!", "second");
@@ -80,7 +65,7 @@ public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
     [Fact]
     public async Task ASecondLikeRemovesTheFirst()
     {
-        var (client, articleId) = Article();
+        var (client, articleId) = app.SignedInWithArticle();
         await Add(client, articleId, "c-3", "Liked", "item");
         var item = (await Read(client, $"/Articles/{articleId}/annotation?text=Liked"))["annotationItems"].Single()["id"];
 
@@ -94,7 +79,7 @@ public class AnnotationsTests(TestApp app) : IClassFixture<TestApp>
     [Fact]
     public async Task UnknownIdsSlugsTextsAndStatusNamesAreRefusedWrapped()
     {
-        var (client, articleId) = Article();
+        var (client, articleId) = app.SignedInWithArticle();
         var url = $"/Articles/{articleId}/annotation";
         await Add(client, articleId, "d-4", "Known", "item");
         var item = (await Read(client, $"{url}?text=Known"))["annotationItems"].Single()["id"];

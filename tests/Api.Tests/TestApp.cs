@@ -57,6 +57,23 @@ public class TestApp : WebApplicationFactory<Program>
         return (user, ClientWith(Token(user)));
     }
 
+    /// <summary>
+    /// A signed-in user's client and a pending article of theirs, written straight to the database.
+    /// </summary>
+    public (HttpClient Client, long ArticleId) SignedInWithArticle()
+    {
+        var (user, client) = SignedIn();
+        using var db = Db();
+        var article = new Article
+        {
+            Title = "Title", Description = "Text", ProposalId = "p", DescriptionProposition = "d", OwnerId = user.UserId,
+            Formats = [], Resources = [], Status = Status.PENDING, CreatedAt = DateTime.UtcNow
+        };
+        db.Articles.Add(article);
+        db.SaveChanges();
+        return (client, article.Id);
+    }
+
     public string Token(User user)
     {
         var secret = Services.GetRequiredService<IOptions<AppSettings>>().Value.Secret;

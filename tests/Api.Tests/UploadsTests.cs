@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using Com.Brimedor.Domains.Entities;
-using Com.Brimedor.Domains.Enums;
 using Xunit;
 
 namespace Api.Tests;
@@ -58,17 +56,9 @@ public class UploadsTests(TestApp app) : IClassFixture<TestApp>
 
     private (HttpClient Client, long Id) Article()
     {
-        var (user, client) = app.SignedIn();
-        using var db = app.Db();
-        var article = new Article
-        {
-            Title = "Film", Description = "d", ProposalId = "p", DescriptionProposition = "d", OwnerId = user.UserId,
-            Formats = [Format.VIDEO], Resources = [], Status = Status.PENDING
-        };
-        db.Articles.Add(article);
-        db.SaveChanges();
-        if (Directory.Exists($"Stream_{article.Id}")) Directory.Delete($"Stream_{article.Id}", true);
-        return (client, article.Id);
+        var (client, id) = app.SignedInWithArticle();
+        if (Directory.Exists($"Stream_{id}")) Directory.Delete($"Stream_{id}", true);
+        return (client, id);
     }
 
     private async Task AssertPlayable(string url)

@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using System.Text;
 using com.brimedor.Models;
-using Com.Brimedor.Domains.Entities;
 using Com.Brimedor.Domains.Enums;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
@@ -175,15 +174,12 @@ public class UsersTests(TestApp app) : IClassFixture<TestApp>
         {
             var (_, named) = app.SignedIn(role);
             await named.PutJson("/Users", new { firstname = "F", lastname = $"Name{tag}" }).Wrapped();
+            if (role == Role.MODERATOR)
+                await named.PostJson("/Articles", new { title = "T", description = "D", proposalId = "p", descriptionProposition = "d" }).Wrapped();
         }
         using (var db = app.Db())
         {
             db.Users.First(u => u.Lastname == $"Name{tag}" && u.Role == Role.USER).DeletedAt = DateTime.UtcNow;
-            db.Articles.Add(new Article
-            {
-                Title = "T", Description = "D", ProposalId = "p", DescriptionProposition = "d", Formats = [], Resources = [], CreatedAt = DateTime.UtcNow,
-                OwnerId = db.Users.Single(u => u.Lastname == $"Name{tag}" && u.Role == Role.MODERATOR).UserId
-            });
             db.SaveChanges();
         }
 
