@@ -1,8 +1,15 @@
 #!/usr/bin/env bash
-# Starts what the API needs, all on 127.0.0.1: PostgreSQL (a cluster in a temp folder, run as the
-# postgres user) on 5432, the SMTP server on 2525 writing into $RUN_DIR/maildir, and the stand-ins
-# in stubs/. Sourced by start.sh and .ci/run.
+# Installs python3-aiosmtpd and ffmpeg when missing, then starts what the API needs, all on
+# 127.0.0.1: PostgreSQL (a cluster in a temp folder, run as the postgres user) on 5432, the SMTP
+# server on 2525 writing into $RUN_DIR/maildir, and the stand-ins in stubs/. Sourced by start.sh
+# and .ci/run.
 set -euo pipefail
+export DEBIAN_FRONTEND=noninteractive
+if ! /usr/bin/python3 -c "import aiosmtpd" 2>/dev/null || ! command -v ffmpeg >/dev/null; then
+    apt-get update -qq
+    apt-get install -y -qq python3-aiosmtpd ffmpeg >/dev/null
+fi
+
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 RUN_DIR="${RUN_DIR:-$(mktemp -d /tmp/brimedor.XXXXXX)}"
 export RUN_DIR
