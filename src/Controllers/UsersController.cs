@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Com.Brimedor.Domains.Attributes;
+using Com.Brimedor.Exceptions;
 using Microsoft.AspNetCore.SignalR;
 
 namespace Com.Brimedor.Controllers
@@ -164,10 +165,12 @@ namespace Com.Brimedor.Controllers
             return Ok(reply);
         }
 
+        [Authorize]
         [HttpPut("{id}/step/{step}")]
         [ProducesResponseType(typeof(bool), 200)]
         public async Task<IActionResult> UpdateUser(string id, int step)
         {
+            if (id != UserId) throw new ForbiddenException("Not your account");
             var result = await _userService.UpdateUserStep(id, step);
 
             return Ok(result);

@@ -94,7 +94,7 @@ public partial class PublicationDomain
     }
 
     /// <summary>
-    /// Absolute, as FileManager.Upload only makes the parent of the folder it is given.
+    /// The article's parts folder, as an absolute path.
     /// </summary>
     private static string StreamFolderOf(long id) => Path.GetFullPath(Constants.STREAM_FOLDER + id);
 

@@ -95,16 +95,17 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
     {
         var (_, owner) = app.SignedIn();
         var (member, committee) = app.SignedIn(Role.SCIENTIFICCOMMITTEE);
+        var (second, secondClient) = app.SignedIn(Role.SCIENTIFICCOMMITTEE);
         var id = (long)(await Create(owner, "To vote"))["id"];
 
         await committee.PostJson($"/Articles/{id}/voter", new { aproved = true }).Wrapped();
-        await committee.PostJson($"/Articles/{id}/voter", new { aproved = false }).Wrapped(400);
-        await committee.PostJson($"/Articles/{id}/voter", new { aproved = false, comment = "Sources manquantes" }).Wrapped();
+        await secondClient.PostJson($"/Articles/{id}/voter", new { aproved = false }).Wrapped(400);
+        await secondClient.PostJson($"/Articles/{id}/voter", new { aproved = false, comment = "Sources manquantes" }).Wrapped();
+        await committee.PostJson($"/Articles/{id}/voter", new { aproved = false, comment = "Encore" }).Wrapped(400);
         await owner.PostJson($"/Articles/{id}/voter", new { aproved = true }).Wrapped(403);
 
         var votes = app.Db().Votes.Where(v => v.ArticleId == id).OrderBy(v => v.Id).ToList();
-        Assert.Equal(new[] { (true, ""), (false, "Sources manquantes") }, votes.Select(v => (v.IsAproved, v.Comment)));
-        Assert.All(votes, v => Assert.Equal(member.UserId, v.UserId));
+        Assert.Equal(new[] { (true, "", member.UserId), (false, "Sources manquantes", second.UserId) }, votes.Select(v => (v.IsAproved, v.Comment, v.UserId)));
 
         var done = (long)(await Create(owner, "Done"))["id"];
         Change(done, a => a.Status = Status.APPROVED);
@@ -169,6 +170,7 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
         var one = (await app.CreateClient().GetAsync($"/contribution/{ids[0]}").Wrapped())["data"];
         Assert.Equal(("Alice", "PENDING", "cv.txt"), ((string)one["fullname"], (string)one["status"], (string)one["contributorDocuments"][0]["name"]));
 
+        await alice.PutJson($"/contribution/{ids[0]}/update-status", new { status = "APPROVED" }).Wrapped(403);
         await ownerClient.PutJson($"/contribution/{ids[0]}/update-status", new { status = "APPROVED" }).Wrapped();
         await ownerClient.PutJson($"/contribution/{ids[1]}/update-status", new { status = "REJECTED" }).Wrapped();
         await ownerClient.PutJson($"/contribution/{ids[0]}/update-status", new { status = "REJECTED" }).Wrapped(400);
@@ -187,6 +189,7 @@ public class ArticlesTests(TestApp app) : IClassFixture<TestApp>
         Assert.Equal(new[] { "Second", "First" }, list.Select(c => (string)c["content"]));
         Assert.Equal((author.UserId, "http://s"), ((string)list[1]["user"]["userId"], (string)list[1]["sources"][0]["sourceUrl"]));
         var first = (long)list[1]["id"];
+        Assert.Equal(first, app.Db().Documents.Single(d => d.SourceUrl == "http://s").CommentId);
 
         async Task<(int, int, bool?)> React(bool like)
         {

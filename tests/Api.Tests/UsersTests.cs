@@ -157,6 +157,8 @@ public class UsersTests(TestApp app) : IClassFixture<TestApp>
         var (_, committee) = app.SignedIn(Role.SCIENTIFICCOMMITTEE);
 
         await client.PutAsync($"/Users/{user.UserId}/step/3", null).Wrapped();
+        await app.CreateClient().PutAsync($"/Users/{user.UserId}/step/4", null).Wrapped(401);
+        await committee.PutAsync($"/Users/{user.UserId}/step/5", null).Wrapped(403);
         await client.PutAsync($"/Users/{user.UserId}/toggle-voting", null).Wrapped(403);
         await committee.PutAsync($"/Users/{user.UserId}/toggle-voting", null).Wrapped();
 

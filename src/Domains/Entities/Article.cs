@@ -103,12 +103,13 @@ namespace Com.Brimedor.Domains.Entities
                 );
                 // Formats are stored by their enum names, for example "Print,Web". On reading,
                 // each name goes through Enum.Parse, so a stored name that is no longer a Format
-                // member throws. The ValueComparer compares the lists element by element in order,
-                // which lets in-place edits to the list be detected as changes.
+                // member throws. The ValueComparer compares the lists element by element in order
+                // against a copy taken on loading, which lets in-place edits to the list be detected
+                // as changes.
                 entity.Property(e => e.Formats).HasConversion(
                     v => string.Join(",", v),
                     v => new List<Format>(v.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(e => (Format)Enum.Parse(typeof(Format), e))),
-                    new ValueComparer<List<Format>>((c1, c2) => c1.SequenceEqual(c2), c => c.Aggregate(0, (a, v) => HashCode.Combine(a, v)))
+                    new ValueComparer<List<Format>>((c1, c2) => c1.SequenceEqual(c2), c => c.Aggregate(0, (a, v) => HashCode.Combine(a, v)), c => c.ToList())
                 );
                 entity.Property(u => u.OwnerId).HasColumnType("varchar(80)");
 

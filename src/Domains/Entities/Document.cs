@@ -40,10 +40,9 @@ namespace Com.Brimedor.Domains.Entities
 
                 entity.Property(u => u.UserId).HasColumnType("varchar(80)");
 
-                // Deleting a comment cascades to its documents. The relationship has no inverse
-                // navigation, so it stays separate from Comment.CommentDocuments.
+                // Deleting a comment cascades to its documents, the ones of Comment.CommentDocuments.
                 entity.HasOne(d => d.Comment)
-                .WithMany()
+                .WithMany(c => c.CommentDocuments)
                 .HasForeignKey(d => d.CommentId)
                 .OnDelete(DeleteBehavior.Cascade);
                 

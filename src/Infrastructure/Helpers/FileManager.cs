@@ -29,10 +29,8 @@ public static class FileManager {
     /// uploadsFolder/uniqueFileName, replacing any existing file.
     /// </summary>
     public static async Task Upload(string file, string uploadsFolder, string uniqueFileName) {
-        // Path.GetDirectoryName takes the parent of uploadsFolder, so the check and creation act
-        // on the parent directory, not on uploadsFolder itself.
-        if (Directory.Exists(Path.GetDirectoryName(uploadsFolder)) == false)
-            Directory.CreateDirectory(Path.GetDirectoryName(uploadsFolder)!);
+        if (Directory.Exists(uploadsFolder) == false)
+            Directory.CreateDirectory(uploadsFolder);
 
         string filePath = Path.Combine(uploadsFolder, uniqueFileName);
         // Throws FormatException on malformed input, before anything is written.
@@ -46,8 +44,8 @@ public static class FileManager {
     /// it.
     /// </summary>
     public static async Task Upload(IFormFile file, string uploadsFolder, string uniqueFileName) {
-        if (Directory.Exists(Path.GetDirectoryName(uploadsFolder)) == false)
-            Directory.CreateDirectory(Path.GetDirectoryName(uploadsFolder)!);
+        if (Directory.Exists(uploadsFolder) == false)
+            Directory.CreateDirectory(uploadsFolder);
         string filePath = Path.Combine(uploadsFolder, uniqueFileName);
 
         await using var fileStream = new FileStream(filePath, FileMode.Create);
@@ -85,7 +83,7 @@ public static class FileManager {
 
             var result = new FileBase64() {
                 Extension = extension,
-                MimeType = extension.GetContentType(),
+                MimeType = ("." + extension).GetContentType(),
                 Base64 = base64
             };
 
@@ -117,19 +115,23 @@ public static class FileManager {
     }
 
     /// <summary>
-    /// For the listed types this returns the extension itself, e.g. ".png", not a MIME type.
-    /// Everything else, including names with no extension, gets "application/octet-stream".
+    /// For the listed types this returns the MIME type, e.g. "image/png" for ".png". Everything
+    /// else, including names with no extension, gets "application/octet-stream".
     /// </summary>
     public static string GetContentType(this string filePath) {
         var ext = System.IO.Path.GetExtension(filePath).ToLowerInvariant();
         switch (ext) {
             case ".png":
+                return "image/png";
             case ".jpg":
             case ".jpeg":
+                return "image/jpeg";
             case ".gif":
+                return "image/gif";
             case ".mp4":
+                return "video/mp4";
             case ".mp3":
-                return ext;
+                return "audio/mpeg";
             default:
                 return "application/octet-stream";
         }

@@ -37,9 +37,9 @@ public static class Utils {
     /// spaces become dashes, and the trim keeps a trailing dash from appearing.
     /// </summary>
     public static string Slugify(this string phrase) {
-        // Special characters are removed before tags, so '<' and '>' are already gone when
-        // RemovePTags runs.
-        var str = phrase.RemoveDiacritics().ToLower().RemoveSpecialCharacters().RemovePTags();
+        // Tags are removed before special characters, which would strip '<' and '>' and leave
+        // the tag names in the slug.
+        var str = phrase.RemovePTags().RemoveDiacritics().ToLower().RemoveSpecialCharacters();
         str = Regex.Replace(str, @"\s+", " ").Trim();
         str = str[..Math.Min(str.Length, 45)].Trim();
         str = str.Replace(" ", "-");

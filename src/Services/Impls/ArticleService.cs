@@ -253,6 +253,8 @@ namespace Com.Brimedor.Services.Impls
             var contribution = await this._context.Contributors
                 .Include(t => t.Article)
                 .FirstOrDefaultAsync(t => t.Id == contributionId) ?? throw new NotFoundException("La contribution est introuvable");
+            if (contribution.Article.OwnerId != user.UserId)
+                throw new ForbiddenException(DefaultErrors.OPERATION_IS_FORBIDDEN);
             if (contribution.Status == Status.APPROVED)
                 throw new BadRequestException("La contribution a été déjà approuvé");
             if (contribution.Status == Status.REJECTED)
@@ -486,6 +488,9 @@ namespace Com.Brimedor.Services.Impls
             {
                 throw new ForbiddenException("Vous ne pouvez pas noter votre annonce.");
             }
+
+            if (article.Votes.Any(t => t.UserId == userClaim.UserId))
+                throw new BadRequestException("Vous avez déjà noté cette annonce.");
 
             var vote = new Vote
             {

@@ -328,7 +328,8 @@ public partial class UserService : IUserService
 
          
         var reqUser = await db.Set<User>().FirstOrDefaultAsync(u => u.UserId == user.UserId && u.DeletedAt == null);
-        if (reqUser != null) reqUser.DeletedAt = DateTime.UtcNow;
+        if (reqUser == null) throw new BadHttpRequestException("User not Found");
+        reqUser.DeletedAt = DateTime.UtcNow;
         db.Update(reqUser);
         await db.SaveChangesAsync();
         return true;
