@@ -66,9 +66,7 @@ public partial class PublicationDomain
         if (!Regex.IsMatch(name, @"^[^_|""]+_\d+\.chunk$"))
             throw new BadRequestException("Une partie se nomme nom_N.chunk");
 
-        var folder = StreamFolderOf(id);
-        Directory.CreateDirectory(folder);
-        await FileManager.Upload(request.File, folder, name);
+        await FileManager.Upload(request.File, StreamFolderOf(id), name);
     }
 
     /// <summary>

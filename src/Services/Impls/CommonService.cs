@@ -65,7 +65,6 @@ namespace Com.Brimedor.Services.Impls
         public async Task<FileDtoOut> UploadFileAsync(UploadRequest request)
         {
             var folder = Path.Combine(Directory.GetCurrentDirectory(), Constants.DOCUMENT_FOLDER);
-            Directory.CreateDirectory(folder);
             var uniqueFileName = Guid.NewGuid() + Path.GetExtension(request.File.FileName);
             await FileManager.Upload(request.File, folder, uniqueFileName);
 
