@@ -59,7 +59,7 @@ public partial class PublicationDomain
     /// Writes the request onto the article: its live fields, the status when given, the draft cover,
     /// and the documents and sources it adds (those without an Id).
     /// </summary>
-    public async Task UpdateAnnotation(UserIdentity user, long id, UpdateArticleRequest request)
+    public async Task UpdateArticle(UserIdentity user, long id, UpdateArticleRequest request)
     {
         var article = await _context.Articles.FirstOrDefaultAsync(a => a.Id == id)
             ?? throw new NotFoundException(DefaultErrors.ARTICLE_NOT_FOUND);

@@ -182,7 +182,7 @@ namespace Com.Brimedor.Services.Impls
 
         public async Task<bool> Update(UserIdentity user, long id, UpdateArticleRequest request)
         {
-            await this._publicationDomain.UpdateAnnotation(user, id, request);
+            await this._publicationDomain.UpdateArticle(user, id, request);
             return true;
         }
 
