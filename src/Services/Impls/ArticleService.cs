@@ -221,9 +221,9 @@ namespace Com.Brimedor.Services.Impls
             await this._context.SaveChangesAsync();
 
             var keys = this.ConnectionsOf(t => t == article.OwnerId);
-            CreateNotificationRequest smsNotify;
+            CreateNotificationRequest notification;
 
-            smsNotify = new CreateNotificationRequest()
+            notification = new CreateNotificationRequest()
             {
                 ArticleId = article.Id,
                 ReceiverId = article.OwnerId,
@@ -232,7 +232,7 @@ namespace Com.Brimedor.Services.Impls
                 Content = $"{userCurrent.Firstname + ' ' + userCurrent.Lastname} à participé à votre article {article.Title}",
                 Category = NotificationCategory.CONTRIBUTION_REQUEST
             };
-            await this._notificationService.Save(smsNotify);
+            await this._notificationService.Save(notification);
             if (keys.Count() > 0) // if they are som open connection with this Id on signal R
             {
                 foreach (string key in keys)
@@ -301,20 +301,20 @@ namespace Com.Brimedor.Services.Impls
                         .Include(t => t.Article)
                         .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("Le commentaire est introuvable");
 
-                    var currentUserComment = comment.User;
+                    var author = comment.User;
 
                     // signalement commentaire 
                     var signalementDto = await this._publicationDomain
                         .CreateSignalement(user, request, false, comment.Id);
 
                     // notification
-                    if (currentUserComment != null)
+                    if (author != null)
                     {
                         message = $"a signalé votre commentaire sur l'article {comment.Article.Title}";
                         notification = new Domains.Models.NotificationContext
                         {
                             Message = message,
-                            UserId = currentUserComment?.UserId,
+                            UserId = author?.UserId,
                             Type = NotificationType.SIGNALEMENT_REQUEST
                         };
                         await this._publicationDomain.SendNotification(user, notification);
@@ -438,14 +438,14 @@ namespace Com.Brimedor.Services.Impls
             }
             else
             {
-                var likeHelper = new LikeCommentaire()
+                var newLike = new LikeCommentaire()
                 {
                     CommentId = commentaire.Id,
                     UserId = userSystem.UserId,
                     Like = like
                 };
 
-                await this._context.LikeCommentaires.AddAsync(likeHelper);
+                await this._context.LikeCommentaires.AddAsync(newLike);
                 await this._context.SaveChangesAsync();
             }
 
@@ -559,23 +559,23 @@ namespace Com.Brimedor.Services.Impls
                 throw new ForbiddenException(DefaultErrors.OPERATION_IS_FORBIDDEN);
 
             string message = "Ce commentaire ne vous appartient plus";
-            var comments = this.ConnectionsOf(t => t == comment.UserId);
+            var keys = this.ConnectionsOf(t => t == comment.UserId);
 
-            var notifications = $"{comment.User.Firstname} {comment.User.Lastname} a supprimé son commentaire";
+            var subject = $"{comment.User.Firstname} {comment.User.Lastname} a supprimé son commentaire";
             this._context.Signalements.RemoveRange(this._context.Signalements.Where(t => t.CommentId == id));
             this._context.Comments.Remove(comment);
             this._context.Documents.RemoveRange(comment.CommentDocuments);
             this._context.LikeCommentaires.RemoveRange(comment.LikeCommentaires);
             await this._context.SaveChangesAsync();
 
-            foreach (string key in comments)
+            foreach (string key in keys)
             {
                 await this._notificationHubContext.Clients
                 .Client(key)
                 .SendAsync($"CommentDeleted{comment.ArticleId}", message);
             }
-            if (comments.Count == 0)
-                await this._notificationService.Save(new CreateNotificationRequest { Subject = notifications, Content = message, ArticleId = comment.ArticleId, ReceiverId = comment.UserId, Category = NotificationCategory.INTERATION });
+            if (keys.Count == 0)
+                await this._notificationService.Save(new CreateNotificationRequest { Subject = subject, Content = message, ArticleId = comment.ArticleId, ReceiverId = comment.UserId, Category = NotificationCategory.INTERATION });
 
             return true;
         }
