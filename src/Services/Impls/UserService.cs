@@ -220,18 +220,18 @@ public partial class UserService : IUserService
     {
         var resetToken = await UseResetToken(request.Token);
 
-        var setPassword = await db.Set<User>().SingleOrDefaultAsync(u => u.UserId == resetToken.UserId && u.DeletedAt == null);
-        if (setPassword == null) throw new Exception("user not found!");
+        var user = await db.Set<User>().SingleOrDefaultAsync(u => u.UserId == resetToken.UserId && u.DeletedAt == null);
+        if (user == null) throw new Exception("user not found!");
 
-        setPassword.Password = PasswordHashing.HashPassword(request.Password);
+        user.Password = PasswordHashing.HashPassword(request.Password);
 
-        db.Users.Update(setPassword);
+        db.Users.Update(user);
 
         await db.SaveChangesAsync();
 
-        var userConnected = setPassword.ToUserConnectedDto() with
+        var userConnected = user.ToUserConnectedDto() with
         {
-            Token = GetJwt(setPassword)
+            Token = GetJwt(user)
         };
 
         return userConnected;
@@ -255,8 +255,7 @@ public partial class UserService : IUserService
             if (MailDb != null) throw new BadHttpRequestException("Email is already used !");
 
             var otp = await PostMpc<McpOtpResponse>("otp", request);
-            var BodyList = _mailingService.CreateOtpContent(otp.Otp);
-            await QueueMail(request.User_id, BodyList);
+            await QueueMail(request.User_id, _mailingService.CreateOtpContent(otp.Otp));
 
             return true;
         }
@@ -296,12 +295,12 @@ public partial class UserService : IUserService
     {
         var resetToken = await UseResetToken(request.Token);
 
-        var resetPassword = await db.Set<User>().SingleOrDefaultAsync(u => u.UserId == resetToken.UserId && u.DeletedAt == null);
-        if (resetPassword == null) throw new Exception("user not found!");
+        var user = await db.Set<User>().SingleOrDefaultAsync(u => u.UserId == resetToken.UserId && u.DeletedAt == null);
+        if (user == null) throw new Exception("user not found!");
 
 
-        resetPassword.Password = PasswordHashing.HashPassword(request.Password);
-        db.Users.Update(resetPassword);
+        user.Password = PasswordHashing.HashPassword(request.Password);
+        db.Users.Update(user);
 
 
         await db.SaveChangesAsync();
