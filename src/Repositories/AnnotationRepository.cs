@@ -40,12 +40,12 @@ public class AnnotationRepository : RepositoryBase<Annotation>
     public async Task<List<string>> GetHighlightedId(IEnumerable<string> ids)
     {
         var idsList = ids.Select(i => i.Split("-")[..4]).ToList();
-        var something = idsList.Select(ia => string.Join("-", ia)).ToList();
+        var annotationIds = idsList.Select(ia => string.Join("-", ia)).ToList();
 
         var dbId = await db.Set<Annotation>()
                 .AsSplitQuery()
                 .AsNoTracking()
-                .Where(an => something.Contains(an.AnnotationId))
+                .Where(an => annotationIds.Contains(an.AnnotationId))
                 .Select(a => a.Id.ToString())
                 .ToListAsync();
 

@@ -58,11 +58,11 @@ public class ArticleRepository : RepositoryBase<Article>
     public async Task<IEnumerable<Article>> ArticlesCreesIlYa7JoursOuPlus()
     {
 
-        var yesterday = DateTime.Now.AddDays(-7);
+        var sevenDaysAgo = DateTime.Now.AddDays(-7);
 
         return await db.Set<Article>()
                        .AsNoTracking()
-                       .Where(c => c.CreatedAt.Date == yesterday.Date)
+                       .Where(c => c.CreatedAt.Date == sevenDaysAgo.Date)
                        .Where(c => c.Status == Status.PENDING)
                         .Include(v => v.Owner)
                         .Include(a => a.Theme)

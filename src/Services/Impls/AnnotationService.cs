@@ -30,9 +30,8 @@ public class AnnotationService : IAnnotationService
 
     public async Task<bool> CreateOrAddItem(UserIdentity user, long articleId, CreateAnnotationRequest request)
     {
-        var articleRepo = _articleRepository;
 
-        if (await articleRepo.GetById(articleId) == null)
+        if (await _articleRepository.GetById(articleId) == null)
             throw new NotFoundException("L'article est introuvable");
 
         var annotation = await _annotationRepository.GetByAnnotationId(articleId, request.AnnotationId);
@@ -106,9 +105,7 @@ public class AnnotationService : IAnnotationService
 
     public async Task<AnnotationDto> GetById(UserIdentity user, long id)
     {
-        var repo = _annotationRepository;
-
-        var annotation = await repo.GetById(id) ?? throw new NotFoundException("L'annotation est introuvable");
+        var annotation = await _annotationRepository.GetById(id) ?? throw new NotFoundException("L'annotation est introuvable");
 
         return annotation.ToAnnotationDto(user.UserId);
     }
