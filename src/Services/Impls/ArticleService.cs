@@ -323,20 +323,20 @@ namespace Com.Brimedor.Services.Impls
             }
             else
             {
-                var annotation = await this._context.AnnotationItems
+                var annotationItem = await this._context.AnnotationItems
                     .Include(t => t.User)
                     .FirstOrDefaultAsync(t => t.Id == id) ?? throw new NotFoundException("L'annotation est introuvable");
 
                 // signalement annotation 
                 var signalementDto = await this._publicationDomain
-                    .CreateSignalement(user, request, true, annotation.Id);
-                if (annotation.User != null)
+                    .CreateSignalement(user, request, true, annotationItem.Id);
+                if (annotationItem.User != null)
                 {
-                    message = $"a signalé votre commentaire. ({annotation.Content})";
+                    message = $"a signalé votre commentaire. ({annotationItem.Content})";
                     notification = new Domains.Models.NotificationContext
                     {
                         Message = message,
-                        UserId = annotation.User.UserId,
+                        UserId = annotationItem.User.UserId,
                         Type = NotificationType.SIGNALEMENT_REQUEST
                     };
                     await this._publicationDomain.SendNotification(user, notification);
